@@ -1,0 +1,382 @@
+namespace LightEditorCLR
+{
+    public unsafe partial class LightEditorWrapper
+    {
+        /// <summary>
+        /// GetInstance returns this field directly; nothing in the getter creates an instance on
+        /// demand.
+        /// </summary>
+        private static LightEditorWrapper ourInstance;
+
+        private int myNodeIDCounter;
+
+        /// <summary>
+        /// Each selection index uses -1 for "nothing selected"; ResetIndices sets all four to -1.
+        /// </summary>
+        private int myCurrentSelectedPoint;
+        private int myCurrentSelectedSpot;
+        private int myCurrentSelectedNode;
+        private int myCurrentSelectedDecal;
+
+        /// <summary>
+        /// myPausedFlag works as a busy flag. Each edit waits until it is false, holds it while
+        /// touching native state, then clears it.
+        /// </summary>
+        private bool myRenderIsDoneFlag;
+        private bool myPausedFlag;
+        /// <summary>
+        /// myUpdateActive is true only while Update runs the scene step, so the SSAO and HDR
+        /// setters can wait it out.
+        /// </summary>
+        private bool myUpdateActive;
+
+        private bool myLightModeFlag;
+        private bool myRenderRoomsFlag;
+        private bool myRenderMeshesFlag;
+        private float myElapsedTime;
+        private float myNodeHalfDimensions;
+
+        private LightEdMode myMode;
+
+        private N3.Camera* myCamera;
+        private N3.CameraInstance* myCameraInstance;
+
+        private N3.Text* myInfoText;
+
+        private ObjectList* myEntities;
+        private ObjectList* myLightGizmos;
+        private PointLightList* myEnvironmentPointLights;
+        private SpotLightList* myEnvironmentSpotLights;
+        private RenderState* myRooms;
+        private NodeList* myNodes;
+        private EdgeList* myEdges;
+        private std.EntityStatesArray* myEntityBank;
+        private std.ShadowCasterStatesArray* myEntityShadowCasterBank;
+        private std.DecalTypeArray* myDecalTypes;
+        private DecalList* myDecals;
+        private N3.Texture* myTexture;
+        private N3.Texture* myNormTexture;
+        private N3.Instance* myDecalBox;
+        private N3.Instance* myMarkedGizmo;
+
+        /// <summary>
+        /// The private constructor keeps construction inside the class.
+        /// </summary>
+        private LightEditorWrapper() { }
+
+        public static void ShutDown()
+        {
+            // The scene is destroyed before the fonts are released.
+            ourInstance.DestroyScene();
+
+            Module1.IsFontSystemReady();
+            Module1.ReleaseAllFonts();
+        }
+
+        public static LightEditorWrapper GetInstance()
+        {
+            return ourInstance;
+        }
+
+        public void Update(float someElapsedTime)
+        {
+            // The incoming time is in milliseconds and is summed as seconds. For example, 16 ms
+            // adds 0.016, and skipped frames keep accumulating until a frame runs.
+            myElapsedTime += someElapsedTime/1000.0f;
+
+            // A frame runs only after rendering is done and no edit holds the busy flag. Otherwise
+            // the frame is skipped and the accumulated time is kept.
+            if(myRenderIsDoneFlag == true)
+            {
+                if(myPausedFlag == false)
+                {
+                    myPausedFlag = true;
+                    myUpdateActive = true;
+                    UpdateScene(someElapsedTime);
+
+                    // The engine and renderer are fetched again for each call rather than cached.
+                    Module1.SetRenderGamma(Module1.GetRenderer(Module1.GetEngine()), someElapsedTime);
+                    Module1.SetRendererCamera(Module1.GetRenderer(Module1.GetEngine()), myCameraInstance);
+
+                    Module1.SetCollectorCamera(Module1.GetRenderTargets(Module1.GetRenderer(Module1.GetEngine())), myCameraInstance);
+
+                    // The accumulator resets only after a frame actually ran.
+                    myElapsedTime = 0;
+                    myUpdateActive = false;
+                    myPausedFlag = false;
+                }
+            }
+        }
+
+        public int GetBakeProgress()
+        {
+            return Module1.GetFrameCount(Module1.GetRenderer(Module1.GetEngine()));
+        }
+
+        /// <summary>
+        /// Waits for the busy flag, then passes aPitch to the camera FOV setter.
+        /// </summary>
+        public void PitchCamera(float aPitch)
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            Module1.SetCameraFov(myCameraInstance, aPitch);
+            myPausedFlag = false;
+        }
+
+        /// <summary>
+        /// Passes aYaw to the camera aspect setter.
+        /// </summary>
+        public void YawCamera(float aYaw)
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            Module1.SetCameraAspect(myCameraInstance, aYaw);
+            myPausedFlag = false;
+        }
+
+        /// <summary>
+        /// Passes aZoom to the camera far setter.
+        /// </summary>
+        public void Zoom(float aZoom)
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            Module1.SetCameraFar(myCameraInstance, aZoom);
+            myPausedFlag = false;
+        }
+
+        /// <summary>
+        /// Passes aStrafe to the camera near setter.
+        /// </summary>
+        public void Strafe(float aStrafe)
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            Module1.SetCameraNear(myCameraInstance, aStrafe);
+            myPausedFlag = false;
+        }
+
+        /// <summary>
+        /// Removes only one kind per call. The first index that is not -1 wins, checked in the
+        /// order point, spot, node, decal.
+        /// </summary>
+        public void DeleteSelected()
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            // Each Remove method waits and takes the busy flag itself, so the flag is not held
+            // across this dispatch.
+            if(myCurrentSelectedPoint != -1)
+            {
+                RemoveSelectedPointLight();
+            }
+            else if(myCurrentSelectedSpot != -1)
+            {
+                RemoveSelectedSpotLight();
+            }
+            else if(myCurrentSelectedNode != -1)
+            {
+                RemoveSelectedNode();
+            }
+            else if(myCurrentSelectedDecal != -1)
+            {
+                RemoveSelectedDecal();
+            }
+        }
+
+        public void RemoveSelectedPointLight()
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            // Does nothing when nothing is selected. The index is set back to -1, so a repeated
+            // call is a no-op.
+            if(myCurrentSelectedPoint != -1)
+            {
+                myPausedFlag = true;
+                Module1.RemovePointLightAt(myEnvironmentPointLights, myCurrentSelectedPoint);
+                myCurrentSelectedPoint = -1;
+                myPausedFlag = false;
+            }
+        }
+
+        public void RemoveSelectedSpotLight()
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            if(myCurrentSelectedSpot != -1)
+            {
+                myPausedFlag = true;
+                Module1.RemoveSpotLightAt(myEnvironmentSpotLights, myCurrentSelectedSpot);
+                myCurrentSelectedSpot = -1;
+                myPausedFlag = false;
+            }
+        }
+
+        public void RemoveSelectedDecal()
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            if(myCurrentSelectedDecal != -1)
+            {
+                myPausedFlag = true;
+                Module1.RemoveDecalAt(myDecals, myCurrentSelectedDecal);
+                myCurrentSelectedDecal = -1;
+                myPausedFlag = false;
+            }
+        }
+
+        public void RemoveSelectedNode()
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            if(myCurrentSelectedNode != -1)
+            {
+                myPausedFlag = true;
+                //RemoveNode
+                
+                if(myCurrentSelectedNode == Module1.GetNodeCount(myNodes) - 1)
+                {
+                    // Links are reset before removal so the removed node keeps no references into
+                    // the graph.
+                    Module1.ResetNodeLinks(Module1.GetLastNode(myNodes));
+                    Module1.RemoveLastNode(myNodes);
+
+                    // When edges exist, the last edge is reconnected to the new last node, then
+                    // cleared and removed. With no edges, only the node goes.
+                    if(Module1.GetEdgeCount(myEdges) > 0)
+                    {
+
+
+                        Module1.ConnectNodeEdge(Module1.GetLastNode(myNodes), Module1.GetLastEdge(myEdges));
+                        Module1.ClearEdgeLinks(Module1.GetLastEdge(myEdges));
+                        Module1.RemoveLastEdge(myEdges);
+                    }
+
+                    myCurrentSelectedNode = -1;
+                }
+
+                myPausedFlag = false;
+
+            }
+        }
+
+        /// <summary>
+        /// The flag is stored and sent to the native helper immediately, without waiting on the
+        /// busy flag.
+        /// </summary>
+        public void RenderMeshes(bool aRenderFlag)
+        {
+            myRenderMeshesFlag = aRenderFlag;
+            Module1.EnableLightMesh(Module1.GetLightMeshRenderTargetHelper(Module1.GetRenderer(Module1.GetEngine())), aRenderFlag);
+        }
+
+        public void RenderRooms(bool aRenderFlag)
+        {
+            myRenderRoomsFlag = aRenderFlag;
+        }
+
+        public void SetIsLightMode(int aMode)
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            // Changing mode clears every selection, so an index from one list is never applied to
+            // another.
+            ResetIndices();
+            myMode = (LightEdMode)aMode;
+            myPausedFlag = false;
+        }
+
+        /// <summary>
+        /// Waits for render completion and then for the scene update to finish. It does not wait on
+        /// myPausedFlag before taking it. The four values are passed through SetScissorRect.
+        /// </summary>
+        public void UpdateSSAO(float aScale, float aSampleRadius, float aBias, float anIntensity)
+        {
+            while(myRenderIsDoneFlag == false)
+            {
+                Module1.Sleep(1);
+            }
+
+            //just make sure that its done updating..
+            while(myUpdateActive == true)
+            {
+                Module1.Sleep(1);
+            }
+
+
+
+            myPausedFlag = true;
+            Module1.SetScissorRect(Module1.GetRenderer(Module1.GetEngine()), aScale, aSampleRadius, aBias, anIntensity);
+            myPausedFlag = false;
+        }
+
+        /// <summary>
+        /// Same waiting order as UpdateSSAO. The six values go through SetViewport.
+        /// </summary>
+        public void UpdateHDRandBloom(float anAutoExposure, float aLumMin, float aLumMax, float aBloomThresh, float aBloomFactor, float anEmissiveMultiplier)
+        {
+            while(myRenderIsDoneFlag == false)
+            {
+                Module1.Sleep(1);
+            }
+
+            //just make sure that its done updating..
+            while(myUpdateActive == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            Module1.SetViewport(Module1.GetRenderer(Module1.GetEngine()), anAutoExposure, aLumMin, aLumMax, aBloomThresh, aBloomFactor, anEmissiveMultiplier);
+            myPausedFlag = false;
+
+        }
+
+        /// <summary>
+        /// -1 in every slot means nothing is selected.
+        /// </summary>
+        private void ResetIndices()
+        {
+            myCurrentSelectedPoint = -1;
+            myCurrentSelectedSpot = -1;
+            myCurrentSelectedNode = -1;
+            myCurrentSelectedDecal = -1;
+        }
+    }
+}

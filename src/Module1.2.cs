@@ -1,0 +1,474 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Security;
+
+internal partial class Module1
+{
+    /// <summary>
+    /// Native release routine. The cdecl calling convention must match the export.
+    /// </summary>
+    [DllImport("NativeRuntime.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void delete(void* p0);
+
+    public static double sqrt(double p0)
+    {
+        return Math.Sqrt(p0);
+    }
+
+    /// <summary>
+    /// Writes the container pointer into the first pointer-sized slot of the aux block.
+    /// </summary>
+    internal static unsafe std._Aux_cont* StoreContainerPointer(std._Aux_cont* auxContainer, std._Container_base_aux* container)
+    {
+        *(std._Container_base_aux**)auxContainer = container;
+        return auxContainer;
+    }
+
+    internal static unsafe std._Container_base_aux* AsContainerBase(std._Container_base_aux* container)
+    {
+        return container;
+    }
+
+    /// <summary>
+    /// Nulls the first slot; IteratorIsValid tests that same slot.
+    /// </summary>
+    internal static unsafe std._Iterator_base_aux* ClearIterator(std._Iterator_base_aux* iterator)
+    {
+        *(void**)iterator = null;
+        return iterator;
+    }
+
+    internal static unsafe std._Container_base_aux* ReadContainerPointer(std._Aux_cont* auxContainer)
+    {
+        return *(std._Container_base_aux**)auxContainer;
+    }
+
+    internal static unsafe void AssignIteratorFromContainer(std._Iterator_base_aux* iterator, std._Container_base_aux* container)
+    {
+        *(void**)iterator = *(void**)container;
+    }
+
+    /// <summary>
+    /// Placement delete: there is nothing to free.
+    /// </summary>
+    internal static unsafe void delete(void* pointer, void* place)
+    {
+    }
+
+    /// <summary>
+    /// Placement allocation returns where unchanged and ignores size.
+    /// </summary>
+    internal static unsafe void* AllocateAt(uint size, void* where)
+    {
+        return where;
+    }
+
+    /// <summary>
+    /// Equality compares only the first pointer slot of each iterator.
+    /// </summary>
+    internal static unsafe bool IteratorsEqual(std._Iterator_base_aux* iterator, std._Iterator_base_aux* other)
+    {
+        return *(void**)iterator == *(void**)other;
+    }
+
+    internal static unsafe bool IteratorIsValid(std._Iterator_base_aux* iterator)
+    {
+        return *(void**)iterator != null;
+    }
+
+    /// <summary>
+    /// Ignores the allocator and count and frees the whole block at once.
+    /// </summary>
+    internal static unsafe void FreeContainerBuffer(std.Allocator* allocator, std._Aux_cont* pointer, uint count)
+    {
+        delete((void*)pointer);
+    }
+
+    internal static unsafe void ReleaseContainerBase(std._Container_base_aux* container)
+    {
+    }
+
+    /// <summary>
+    /// Reads the byte at offset 4 of the sentry; any nonzero value counts as ok.
+    /// </summary>
+    internal static unsafe bool SentryIsOk(std.OutputStream.sentry* sentry)
+    {
+        return *((byte*)sentry + 4) != 0;
+    }
+
+    /// <summary>
+    /// Treats TextStyle as two consecutive floats and copies both.
+    /// </summary>
+    internal static unsafe TextStyle* CopyVector2(TextStyle* target, TextStyle* source)
+    {
+        float* to = (float*)target;
+        float* from = (float*)source;
+        to[0] = from[0];
+        to[1] = from[1];
+        return target;
+    }
+
+    internal static unsafe TextStyle* AssignVector2(TextStyle* target, TextStyle* source)
+    {
+        CopyVector2(target, source);
+        return target;
+    }
+
+    internal static unsafe N3.LightMeshRenderTargetHelper* GetLightMeshRenderTargetHelper(N3.Renderer* renderer)
+    {
+        // A fixed byte offset into the native object. It must match the native layout exactly, or
+        // the pointer lands on other data.
+        return (N3.LightMeshRenderTargetHelper*)((byte*)renderer + 872);
+    }
+
+    internal static unsafe Vector3* SubtractVector3(Vector3* target, Vector3* other)
+    {
+        float* to = (float*)target;
+        float* from = (float*)other;
+        to[0] -= from[0];
+        to[1] -= from[1];
+        to[2] -= from[2];
+        return target;
+    }
+
+    internal static unsafe float SquaredLengthVector3(Vector3* vector)
+    {
+        float* v = (float*)vector;
+        // Products are summed in double and then narrowed. For example, (3, 4, 0) gives 25.
+        return (float)((double)v[0] * v[0] + (double)v[1] * v[1] + (double)v[2] * v[2]);
+    }
+
+    /// <summary>
+    /// Comparisons are strict, so a point lying exactly on a face counts as outside. Min is read at
+    /// byte 28 and max at byte 40, three floats each.
+    /// </summary>
+    internal static unsafe bool IsPointInsideBox(Intersection.BoundingBox* box, Vector3* point)
+    {
+        float* min = (float*)((byte*)box + 28);
+        float* max = (float*)((byte*)box + 40);
+        float* p = (float*)point;
+
+        return p[0] > min[0] && p[0] < max[0]
+            && p[1] > min[1] && p[1] < max[1]
+            && p[2] > min[2] && p[2] < max[2];
+    }
+
+    /// <summary>
+    /// Always reports no hit, whatever the inputs.
+    /// </summary>
+    internal static unsafe bool TestCollisionObject(Intersection.BoundingBox* box, Intersection.CollisionObject* collisionObject)
+    {
+        return false;
+    }
+
+    internal static unsafe bool TestSphere(Intersection.BoundingBox* box, Intersection.Sphere* sphere)
+    {
+        return false;
+    }
+
+    internal static unsafe N3.SetupInfo* GetSetupInfo(N3.Engine* engine)
+    {
+        return (N3.SetupInfo*)((byte*)engine + 2380);
+    }
+
+    internal static unsafe Vector3* ScaleVector3(Vector3* vector, float* scale)
+    {
+        float* v = (float*)vector;
+        v[0] *= *scale;
+        v[1] *= *scale;
+        v[2] *= *scale;
+        return vector;
+    }
+
+    internal static unsafe Vector3* AddVector3(Vector3* target, Vector3* other)
+    {
+        float* to = (float*)target;
+        float* from = (float*)other;
+        to[0] += from[0];
+        to[1] += from[1];
+        to[2] += from[2];
+        return target;
+    }
+
+    internal static unsafe TextStyle* ReturnVector2(TextStyle* vector)
+    {
+        return vector;
+    }
+
+    internal static float fabsf(float value)
+    {
+        return (float)fabs(value);
+    }
+
+    internal static float Abs(float value)
+    {
+        return fabsf(value);
+    }
+
+    internal static float FloatSqrt(float value)
+    {
+        return (float)sqrt((double)value);
+    }
+
+    internal static float Sqrt(float value)
+    {
+        return FloatSqrt(value);
+    }
+
+    internal static unsafe float VectorLength(Vector3* vector)
+    {
+        float* v = (float*)vector;
+        return Sqrt((float)((double)v[0] * v[0] + (double)v[1] * v[1] + (double)v[2] * v[2]));
+    }
+
+    /// <summary>
+    /// A zero-length vector is left unchanged, which avoids dividing by zero. For example, (3, 4,
+    /// 0) becomes (0.6, 0.8, 0).
+    /// </summary>
+    internal static unsafe Vector3* NormalizeVector3(Vector3* vector)
+    {
+        float length = VectorLength(vector);
+        if (length > 0)
+        {
+            float* v = (float*)vector;
+            v[0] /= length;
+            v[1] /= length;
+            v[2] /= length;
+        }
+        return vector;
+    }
+
+    internal static unsafe Float4* CopyVector4(Float4* target, Float4* source)
+    {
+        float* to = (float*)target;
+        float* from = (float*)source;
+        to[0] = from[0];
+        to[1] = from[1];
+        to[2] = from[2];
+        to[3] = from[3];
+        return target;
+    }
+
+    internal static unsafe Float4* ReturnVector4(Float4* vector)
+    {
+        return vector;
+    }
+
+    internal static unsafe Vector3* CopyVector3(Vector3* target, Vector3* source)
+    {
+        float* to = (float*)target;
+        float* from = (float*)source;
+        to[0] = from[0];
+        to[1] = from[1];
+        to[2] = from[2];
+        return target;
+    }
+
+    internal static unsafe Vector3* ReturnVector3(Vector3* vector)
+    {
+        return vector;
+    }
+
+    internal static unsafe void NotifyCollisionStart(Intersection.CollisionObject* collisionObject, Vector3* position)
+    {
+    }
+
+    internal static unsafe void NotifyCollisionEnd(Intersection.CollisionObject* collisionObject, Vector3* position)
+    {
+    }
+
+    internal static unsafe N3.CubemapContainer* GetCubemapContainer(N3.Engine* engine)
+    {
+        return (N3.CubemapContainer*)((byte*)engine + 352);
+    }
+
+    internal static unsafe N3.TextureContainer* GetTextureContainer(N3.Engine* engine)
+    {
+        return (N3.TextureContainer*)((byte*)engine + 56);
+    }
+
+    /// <summary>
+    /// Like the other engine getters, this adds a fixed offset to the engine pointer and
+    /// dereferences nothing.
+    /// </summary>
+    internal static unsafe N3.Renderer* GetRenderer(N3.Engine* engine)
+    {
+        return (N3.Renderer*)((byte*)engine + 388);
+    }
+
+    internal static unsafe void ReleaseVector3(Vector3* vector)
+    {
+    }
+
+    internal static unsafe Vector3* SetVector3(Vector3* vector, float x, float y, float z)
+    {
+        float* v = (float*)vector;
+        v[0] = x;
+        v[1] = y;
+        v[2] = z;
+        return vector;
+    }
+
+    internal static unsafe void ReleaseVector4(Float4* vector)
+    {
+    }
+
+    internal static unsafe N3.ModelFactory* GetModelFactory(N3.Engine* engine)
+    {
+        return (N3.ModelFactory*)((byte*)engine + 264);
+    }
+
+    internal static unsafe void ReleaseVector2(TextStyle* vector)
+    {
+    }
+
+    internal static unsafe TextStyle* SetVector2(TextStyle* vector, float x, float y)
+    {
+        float* v = (float*)vector;
+        v[0] = x;
+        v[1] = y;
+        return vector;
+    }
+
+    internal static unsafe N3.Engine* GetEngine()
+    {
+        return EngineInstance;
+    }
+
+    internal static unsafe N3.FontContainer* GetFontContainer(N3.Engine* engine)
+    {
+        return (N3.FontContainer*)((byte*)engine + 188);
+    }
+
+    /// <summary>
+    /// Copies 64 bytes, i.e. sixteen floats.
+    /// </summary>
+    internal static unsafe Matrix* CopyMatrix(Matrix* target, Matrix* source)
+    {
+        memcpy((void*)target, (void*)source, 64u);
+        return target;
+    }
+
+    /// <summary>
+    /// The target pointer is cleared first, so any earlier buffer is not released. The buffer is
+    /// then reserved, and the copy length is read from target after reserving.
+    /// </summary>
+    internal static unsafe TiXmlString* CopyTiXmlString(TiXmlString* target, TiXmlString* source)
+    {
+        *(void**)target = null;
+        ReserveString(target, GetStringLength(source));
+        memcpy((void*)GetStringBuffer2(target), (void*)GetStringData(source), GetStringLength(target));
+        return target;
+    }
+
+    /// <summary>
+    /// Character data begins 8 bytes past the stored buffer pointer.
+    /// </summary>
+    internal static unsafe sbyte* GetStringData(TiXmlString* text)
+    {
+        return (sbyte*)(*(byte**)text + 8);
+    }
+
+    internal static unsafe void ReserveString(TiXmlString* text, uint size)
+    {
+        ReserveString(text, size, size);
+    }
+
+    internal static unsafe sbyte* GetStringBuffer2(TiXmlString* text)
+    {
+        return (sbyte*)(*(byte**)text + 8);
+    }
+
+    /// <summary>
+    /// All of these conversions always return null, so a type test on a node never matches.
+    /// </summary>
+    internal static unsafe TiXmlDocument* ToDocument(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlElement* ToElement(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlComment* ToComment(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlUnknown* ToUnknown(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlText* ToText(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlDeclaration* ToDeclaration(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlDocument* AsDocument(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlElement* AsElement(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlComment* AsComment(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlUnknown* AsUnknown(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlText* AsText(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlDeclaration* AsDeclaration(TiXmlNode* node)
+    {
+        return null;
+    }
+
+    internal static unsafe TiXmlText* TextSelf(TiXmlText* text)
+    {
+        return text;
+    }
+
+    internal static unsafe TiXmlText* TextSelfConst(TiXmlText* text)
+    {
+        return text;
+    }
+
+    internal static unsafe TiXmlUnknown* UnknownSelf(TiXmlUnknown* unknown)
+    {
+        return unknown;
+    }
+
+    internal static unsafe TiXmlUnknown* UnknownSelfConst(TiXmlUnknown* unknown)
+    {
+        return unknown;
+    }
+
+    /// <summary>
+    /// Copies only the first pointer slot.
+    /// </summary>
+    internal static unsafe TiXmlHandle* AssignHandle(TiXmlHandle* target, TiXmlHandle* source)
+    {
+        *(void**)target = *(void**)source;
+        return target;
+    }
+}

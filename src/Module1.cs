@@ -1,0 +1,1201 @@
+using System;
+using System.Runtime.InteropServices;
+
+internal unsafe partial class Module1
+{
+    internal static Float4* 
+      CopyFloat3ToFloat4(Float4* s, Vector3* aVector3)
+    {
+        float* target = (float*)s;
+        float* source = (float*)aVector3;
+
+        target[0] = source[0];
+        target[1] = source[1];
+        target[2] = source[2];
+        // W is forced to 1, so the result is treated as a point rather than a direction.
+        target[3] = 1;
+
+        return s;
+    }
+
+    internal static Float4*
+      SetFloat4(Float4* s,
+      float aX, float anY, float aZ, float aW)
+    {
+        float* target = (float*)s;
+
+        target[0] = aX;
+        target[1] = anY;
+        target[2] = aZ;
+        target[3] = aW;
+
+        return s;
+    }
+
+    internal static void WriteFloat4Components(Float4* s,
+      float anX, float aY, float aZ, float aW)
+    {
+        float* target = (float*)s;
+
+        target[0] = anX;
+        target[1] = aY;
+        target[2] = aZ;
+        target[3] = aW;
+    }
+
+    internal static Vector3* CopyFloat4ToFloat3(Vector3* s, Float4* aVector4)
+    {
+        float* target = (float*)s;
+        float* source = (float*)aVector4;
+
+        // Only x, y and z are copied; the source w is dropped without division.
+        target[0] = source[0];
+        target[1] = source[1];
+        target[2] = source[2];
+    
+        return s;
+    }
+
+    internal static void SetFloat3(Vector3* s, float anX, float aY, float aZ)
+    {
+        float* target = (float*)s;
+
+        target[0] = anX;
+        target[1] = aY;
+        target[2] = aZ;
+    }
+
+    internal static ObjectList* InitObjectList(
+      ObjectList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        *(int*)s = 0;
+        InitObjectListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
+        return s;
+    }
+
+    internal static void ReleaseObjectList(ObjectList* s)
+    {
+        // The header is zeroed after the block is freed, so a second release or a later count read
+        // sees an empty list.
+        DeallocateRaw((void*)*(int*)s);
+        *(int*)s = 0;
+        *(short*)((byte*)s + 4) = 0;
+        *(short*)((byte*)s + 6) = 0;
+        *(short*)((byte*)s + 8) = 0;
+        *(sbyte*)((byte*)s + 10) = 0;
+    }
+
+    internal static N3.Instance** GetObjectSlot(
+      ObjectList* s,
+      int* anIndex)
+    {
+        N3.Instance** localReturnValue;
+
+        // The index is cut to 16 bits to match the ushort count. Each slot is a 4-byte pointer, so
+        // index 3 is 12 bytes past the element pointer.
+        localReturnValue = (N3.Instance**)(*(int*)s + (ushort)*anIndex * 4);
+    
+        return localReturnValue;
+    }
+
+    internal static int GetObjectListCount(
+      ObjectList* s)
+    {
+        int localReturnValue;
+
+        // The count is the ushort at offset 6, read without sign, so it ranges from 0 to 65535.
+        localReturnValue = *(ushort*)((byte*)s + 6);
+    
+        return localReturnValue;
+    }
+
+    internal static PointLightList* InitPointLightList(
+      PointLightList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        *(int*)s = 0;
+        InitPointLightListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
+        return s;
+    }
+
+    internal static void ReleasePointLightList(PointLightList* s)
+    {
+        {
+          N3.PointLightData* value;
+
+          value = (N3.PointLightData*)*(int*)s;
+          if (value != null)
+          {
+              // The array is freed only when the element pointer is set, and the header is always
+              // zeroed afterwards.
+              DeletePointLightArray(value, 3u);
+          }
+        }
+        *(int*)s = 0;
+        *(short*)((byte*)s + 4) = 0;
+        *(short*)((byte*)s + 6) = 0;
+        *(short*)((byte*)s + 8) = 0;
+        *(sbyte*)((byte*)s + 10) = 0;
+    }
+
+    internal static N3.PointLightData* GetPointLight(
+      PointLightList* s,
+      int* anIndex)
+    {
+        N3.PointLightData* localReturnValue;
+
+        localReturnValue = (N3.PointLightData*)(*(int*)s + (ushort)*anIndex * 32);
+    
+        return localReturnValue;
+    }
+
+    internal static void AddPointLight(
+      PointLightList* s,
+      N3.PointLightData* anObject)
+    {
+        // Every list below shares one header: element pointer at offset 0, capacity at 4, count at
+        // 6, growth step at 8 and a flag byte at 10, the same layout InitRoomList and
+        // InitObjectListStorage fill in. Growth happens only when count equals capacity, so the
+        // new capacity is capacity plus step; for example 16 + 8 gives 24.
+        if (*(ushort*)((byte*)s + 6) == *(ushort*)((byte*)s + 4))
+        {
+            ResizePointLightList(s, *(ushort*)((byte*)s + 4) + *(ushort*)((byte*)s + 8));
+        }
+
+        // The new element is copied into the slot at index count, and the count goes up only after
+        // the copy.
+        CopyPointLight(
+          (N3.PointLightData*)(*(int*)s + *(ushort*)((byte*)s + 6) * 32),
+          anObject);
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) + 1);
+    }
+
+    internal static void RemovePointLightAt(
+      PointLightList* s,
+      int anItemNumber)
+    {
+        // This removes by moving the last element into the removed slot and dropping the count, so
+        // it costs one copy but does not keep the order. Any index held for the old last element
+        // now points to anItemNumber.
+        CopyPointLight(
+          (N3.PointLightData*)(*(int*)s + (ushort)anItemNumber * 32),
+          (N3.PointLightData*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 32));
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) - 1);
+    }
+
+    internal static void ClearPointLights(
+      PointLightList* s)
+    {
+        *(short*)((byte*)s + 6) = 0;
+    }
+
+    internal static int GetPointLightCount(
+      PointLightList* s)
+    {
+        int localReturnValue;
+
+        localReturnValue = *(ushort*)((byte*)s + 6);
+    
+        return localReturnValue;
+    }
+
+    internal static SpotLightList* InitSpotLightList(
+      SpotLightList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        *(int*)s = 0;
+        InitSpotLightListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
+        return s;
+    }
+
+    internal static void ReleaseSpotLightList(SpotLightList* s)
+    {
+        {
+          N3.SpotLightData* value;
+
+          value = (N3.SpotLightData*)*(int*)s;
+          if (value != null)
+          {
+              DeleteSpotLightArray(value, 3u);
+          }
+        }
+        *(int*)s = 0;
+        *(short*)((byte*)s + 4) = 0;
+        *(short*)((byte*)s + 6) = 0;
+        *(short*)((byte*)s + 8) = 0;
+        *(sbyte*)((byte*)s + 10) = 0;
+    }
+
+    internal static N3.SpotLightData* GetSpotLight(
+      SpotLightList* s,
+      int* anIndex)
+    {
+        N3.SpotLightData* localReturnValue;
+
+        localReturnValue = (N3.SpotLightData*)(*(int*)s + (ushort)*anIndex * 92);
+    
+        return localReturnValue;
+    }
+
+    internal static void AddSpotLight(
+      SpotLightList* s,
+      N3.SpotLightData* anObject)
+    {
+        if (*(ushort*)((byte*)s + 6) == *(ushort*)((byte*)s + 4))
+        {
+            ResizeSpotLightList(s, *(ushort*)((byte*)s + 4) + *(ushort*)((byte*)s + 8));
+        }
+
+        CopySpotLight(
+          (N3.SpotLightData*)(*(int*)s + *(ushort*)((byte*)s + 6) * 92),
+          anObject);
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) + 1);
+    }
+
+    internal static void RemoveSpotLightAt(
+      SpotLightList* s,
+      int anItemNumber)
+    {
+        // This is the same swap-with-last removal as for point lights, so spot light order is not
+        // kept after a removal.
+        CopySpotLight(
+          (N3.SpotLightData*)(*(int*)s + (ushort)anItemNumber * 92),
+          (N3.SpotLightData*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 92));
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) - 1);
+    }
+
+    internal static void ClearSpotLights(
+      SpotLightList* s)
+    {
+        *(short*)((byte*)s + 6) = 0;
+    }
+
+    internal static int GetSpotLightCount(
+      SpotLightList* s)
+    {
+        int localReturnValue;
+
+        localReturnValue = *(ushort*)((byte*)s + 6);
+    
+        return localReturnValue;
+    }
+
+    internal static EdgeList* InitEdgeList(
+      EdgeList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        *(int*)s = 0;
+        InitEdgeListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
+        return s;
+    }
+
+    internal static void ReleaseEdgeList(EdgeList* s)
+    {
+        {
+          AI.NGEdge* value;
+
+          value = (AI.NGEdge*)*(int*)s;
+          if (value != null)
+          {
+              DeleteEdgeArray(value, 3u);
+          }
+        }
+        *(int*)s = 0;
+        *(short*)((byte*)s + 4) = 0;
+        *(short*)((byte*)s + 6) = 0;
+        *(short*)((byte*)s + 8) = 0;
+        *(sbyte*)((byte*)s + 10) = 0;
+    }
+
+    internal static void ResetEdgeList(EdgeList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        {
+          AI.NGEdge* value;
+
+          value = (AI.NGEdge*)*(int*)s;
+          if (value != null)
+          {
+              DeleteEdgeArray(value, 3u);
+          }
+        }
+        *(int*)s = 0;
+        // The old storage is freed and the pointer cleared before new storage is set up, so the
+        // list starts again empty with the new capacity and step.
+        InitEdgeListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
+    }
+
+    internal static AI.NGEdge* GetEdge(
+      EdgeList* s,
+      int* anIndex)
+    {
+        AI.NGEdge* localReturnValue;
+
+        localReturnValue = (AI.NGEdge*)(*(int*)s + (ushort)*anIndex * 16);
+    
+        return localReturnValue;
+    }
+
+    internal static AI.NGEdge* GetLastEdge(
+      EdgeList* s)
+    {
+        AI.NGEdge* localReturnValue;
+
+        // The last element is at count - 1; the list must not be empty when this is called.
+        localReturnValue = (AI.NGEdge*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 16);
+    
+        return localReturnValue;
+    }
+
+    internal static void AddEdge(
+      EdgeList* s,
+      AI.NGEdge* anObject)
+    {
+        if (*(ushort*)((byte*)s + 6) == *(ushort*)((byte*)s + 4))
+        {
+            ResizeEdgeList(s, *(ushort*)((byte*)s + 4) + *(ushort*)((byte*)s + 8));
+        }
+
+        CopyEdge(
+          (AI.NGEdge*)(*(int*)s + *(ushort*)((byte*)s + 6) * 16),
+          anObject);
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) + 1);
+    }
+
+    internal static void RemoveLastEdge(
+      EdgeList* s)
+    {
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) - 1);
+    }
+
+    internal static void ClearEdges(
+      EdgeList* s)
+    {
+        *(short*)((byte*)s + 6) = 0;
+    }
+
+    internal static int GetEdgeCount(
+      EdgeList* s)
+    {
+        int localReturnValue;
+
+        localReturnValue = *(ushort*)((byte*)s + 6);
+    
+        return localReturnValue;
+    }
+
+    internal static NodeList* InitNodeList(
+      NodeList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        *(int*)s = 0;
+        InitNodeListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
+        return s;
+    }
+
+    internal static void ReleaseNodeList(NodeList* s)
+    {
+        {
+          AI.NGNode* value;
+
+          value = (AI.NGNode*)*(int*)s;
+          if (value != null)
+          {
+              DeleteNodeArray(value, 3u);
+          }
+        }
+        *(int*)s = 0;
+        *(short*)((byte*)s + 4) = 0;
+        *(short*)((byte*)s + 6) = 0;
+        *(short*)((byte*)s + 8) = 0;
+        *(sbyte*)((byte*)s + 10) = 0;
+    }
+
+    internal static void ResetNodeList(NodeList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        {
+          AI.NGNode* value;
+
+          value = (AI.NGNode*)*(int*)s;
+          if (value != null)
+          {
+              DeleteNodeArray(value, 3u);
+          }
+        }
+        *(int*)s = 0;
+        InitNodeListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
+    }
+
+    internal static AI.NGNode* GetNode(
+      NodeList* s,
+      int* anIndex)
+    {
+        AI.NGNode* localReturnValue;
+
+        localReturnValue = (AI.NGNode*)(*(int*)s + (ushort)*anIndex * 44);
+    
+        return localReturnValue;
+    }
+
+    internal static AI.NGNode* GetLastNode(
+      NodeList* s)
+    {
+        AI.NGNode* localReturnValue;
+
+        // The last node is at count - 1 with 44-byte nodes; the list must not be empty.
+        localReturnValue = (AI.NGNode*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 44);
+    
+        return localReturnValue;
+    }
+
+    internal static void AddNode(
+      NodeList* s,
+      AI.NGNode* anObject)
+    {
+        if (*(ushort*)((byte*)s + 6) == *(ushort*)((byte*)s + 4))
+        {
+            ResizeNodeList(s, *(ushort*)((byte*)s + 4) + *(ushort*)((byte*)s + 8));
+        }
+
+        CopyNode(
+          (AI.NGNode*)(*(int*)s + *(ushort*)((byte*)s + 6) * 44),
+          anObject);
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) + 1);
+    }
+
+    internal static void RemoveLastNode(
+      NodeList* s)
+    {
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) - 1);
+    }
+
+    internal static void ClearNodes(
+      NodeList* s)
+    {
+        *(short*)((byte*)s + 6) = 0;
+    }
+
+    internal static int GetNodeCount(
+      NodeList* s)
+    {
+        int localReturnValue;
+
+        localReturnValue = *(ushort*)((byte*)s + 6);
+    
+        return localReturnValue;
+    }
+
+    internal static DecalList* InitDecalList(
+      DecalList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        *(int*)s = 0;
+        InitDecalListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
+        return s;
+    }
+
+    internal static void ReleaseDecalList(DecalList* s)
+    {
+        {
+          N3.DecalData* value;
+
+          value = (N3.DecalData*)*(int*)s;
+          if (value != null)
+          {
+              DeleteDecalArray(value, 3u);
+          }
+        }
+        *(int*)s = 0;
+        *(short*)((byte*)s + 4) = 0;
+        *(short*)((byte*)s + 6) = 0;
+        *(short*)((byte*)s + 8) = 0;
+        *(sbyte*)((byte*)s + 10) = 0;
+    }
+
+    internal static N3.DecalData* GetDecal(
+      DecalList* s,
+      int* anIndex)
+    {
+        N3.DecalData* localReturnValue;
+
+        localReturnValue = (N3.DecalData*)(*(int*)s + (ushort)*anIndex * 88);
+    
+        return localReturnValue;
+    }
+
+    internal static void AddDecal(
+      DecalList* s,
+      N3.DecalData* anObject)
+    {
+        if (*(ushort*)((byte*)s + 6) == *(ushort*)((byte*)s + 4))
+        {
+            ResizeDecalList(s, *(ushort*)((byte*)s + 4) + *(ushort*)((byte*)s + 8));
+        }
+
+        CopyDecal(
+          (N3.DecalData*)(*(int*)s + *(ushort*)((byte*)s + 6) * 88),
+          anObject);
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) + 1);
+    }
+
+    internal static void RemoveDecalAt(
+      DecalList* s,
+      int anItemNumber)
+    {
+        // This is the same swap-with-last removal, so decal order is not kept and the old last
+        // decal takes this index.
+        CopyDecal(
+          (N3.DecalData*)(*(int*)s + (ushort)anItemNumber * 88),
+          (N3.DecalData*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 88));
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) - 1);
+    }
+
+    internal static void ClearDecals(
+      DecalList* s)
+    {
+        *(short*)((byte*)s + 6) = 0;
+    }
+
+    internal static int GetDecalCount(
+      DecalList* s)
+    {
+        int localReturnValue;
+
+        localReturnValue = *(ushort*)((byte*)s + 6);
+    
+        return localReturnValue;
+    }
+
+    internal static SphereList* InitSphereList(
+      SphereList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        *(int*)s = 0;
+        InitSphereListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
+        return s;
+    }
+
+    internal static Intersection.Sphere* GetSphere(
+      SphereList* s,
+      int* anIndex)
+    {
+        Intersection.Sphere* localReturnValue;
+
+        localReturnValue = (Intersection.Sphere*)(*(int*)s + (ushort)*anIndex * 36);
+    
+        return localReturnValue;
+    }
+
+    internal static Intersection.Sphere* GetLastSphere(
+      SphereList* s)
+    {
+        Intersection.Sphere* localReturnValue;
+
+        localReturnValue = (Intersection.Sphere*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 36);
+    
+        return localReturnValue;
+    }
+
+    internal static void AddSphere(
+      SphereList* s,
+      Intersection.Sphere* anObject)
+    {
+        if (*(ushort*)((byte*)s + 6) == *(ushort*)((byte*)s + 4))
+        {
+            ResizeSphereList(s, *(ushort*)((byte*)s + 4) + *(ushort*)((byte*)s + 8));
+        }
+
+        CopySphere(
+          (Intersection.Sphere*)(*(int*)s + *(ushort*)((byte*)s + 6) * 36),
+          anObject);
+        *(short*)((byte*)s + 6) = (short)(*(ushort*)((byte*)s + 6) + 1);
+    }
+
+    internal static Matrix3* InitMatrix3FromTransform(
+      Matrix3* s,
+      Matrix* aMatrix)
+    {
+        CopyTransformToMatrix3(s, aMatrix);
+        return s;
+    }
+
+    internal static void ResetMatrix3(Matrix3* s)
+    {
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static Boolean RayIntersectsBox(
+          Intersection.Ray* aRay,
+          Intersection.BoundingBox* anAABB)
+    {
+        float* ray = (float*)aRay;
+        float* box = (float*)anAABB;
+        float min;
+        float max;
+        float minY;
+        float maxY;
+        float minZ;
+        float maxZ;
+
+        // This is a slab test. ray[0..2] is the origin and ray[3..5] the direction, box[7..9] the
+        // minimum corner and box[10..12] the maximum corner. A negative direction swaps which face
+        // is entered first, so min never exceeds max within one axis.
+        if (ray[3] >= 0)
+        {
+            // The subtraction runs in double and the result is narrowed back to float.
+            min = (float)(((double)box[7] - ray[0]) / ray[3]);
+            max = (float)(((double)box[10] - ray[0]) / ray[3]);
+        }
+        else
+        {
+            min = (float)(((double)box[10] - ray[0]) / ray[3]);
+            max = (float)(((double)box[7] - ray[0]) / ray[3]);
+        }
+
+        if (ray[4] >= 0)
+        {
+            minY = (float)(((double)box[8] - ray[1]) / ray[4]);
+            maxY = (float)(((double)box[11] - ray[1]) / ray[4]);
+        }
+        else
+        {
+            minY = (float)(((double)box[11] - ray[1]) / ray[4]);
+            maxY = (float)(((double)box[8] - ray[1]) / ray[4]);
+        }
+
+        // The X and Y parameter ranges must overlap; if either one starts after the other ends,
+        // the ray misses the box.
+        if (min > maxY || minY > max)
+        {
+            return false;
+        }
+
+        // Narrow the range to the intersection of the X and Y ranges before testing Z.
+        if (minY > min)
+        {
+            min = minY;
+        }
+
+        if (maxY < max)
+        {
+            max = maxY;
+        }
+
+        if (ray[5] >= 0)
+        {
+            minZ = (float)(((double)box[9] - ray[2]) / ray[5]);
+            maxZ = (float)(((double)box[12] - ray[2]) / ray[5]);
+        }
+        else
+        {
+            minZ = (float)(((double)box[12] - ray[2]) / ray[5]);
+            maxZ = (float)(((double)box[9] - ray[2]) / ray[5]);
+        }
+
+        if (min > maxZ || minZ > max)
+        {
+            return false;
+        }
+
+        if (minZ > min)
+        {
+            min = minZ;
+        }
+
+        if (maxZ < max)
+        {
+            max = maxZ;
+        }
+
+        // Example: origin (0,0,0), direction (1,1,1) and box (1,1,1)-(2,2,2) give the range 1..2
+        // on every axis, so min 1 < max 2 hits. A range that has shrunk to a single point (min ==
+        // max), such as grazing an edge, counts as a miss. Negative t values are not rejected, so
+        // a box behind the origin also reports a hit.
+        if (min < max)
+        {
+            return true;
+        }
+
+        return false;
+    }
+
+    internal static void ReleaseExNodeHandle(std.ExList._Node** _Ptr)
+    {
+    }
+
+    internal static void ReleaseEyNodeHandle(std.EyList._Node** _Ptr)
+    {
+    }
+
+    internal static void DestroyFvNodeValue(std.FvList._Node* _Ptr)
+    {
+        DestroyFvNodeStorage(_Ptr, 0u);
+    }
+
+    internal static void SwapBytes(sbyte* _Left, sbyte* _Right)
+    {
+        // The check skips the swap when both pointers are the same byte.
+        if (_Left != _Right)
+            {
+                sbyte _Tmp;
+
+                _Tmp = *_Left;
+                *_Left = *_Right;
+                *_Right = _Tmp;
+            }
+    }
+
+    internal static std.BoxedInserter* CopyIteratorFromFf(std.BoxedInserter* this_0, std.BoxedValue* __value)
+    {
+        return this_0;
+    }
+
+    internal static std.RefInserter* CopyIteratorFromFn(std.RefInserter* this_0, std.ValueRef* __value)
+    {
+        return this_0;
+    }
+
+    internal static std.SlotInserter* CopyIteratorFromFw(std.SlotInserter* this_0, std.ValueSlot* __value)
+    {
+        return this_0;
+    }
+
+    internal static void ReleaseFvNodeHandle(std.FvList._Node** _Ptr)
+    {
+    }
+
+    internal static std.BoxedIterator* CopyIteratorHFromFf(std.BoxedIterator* this_0, std.BoxedValue* __value)
+    {
+        return this_0;
+    }
+
+    internal static void DestroyExNode(std.ExList._Node* _Ptr)
+    {
+        DestroyExNodeStorage(_Ptr, 0u);
+    }
+
+    internal static void AllocateExNodeHandle(std.ExList._Node** _Ptr, std.ExList._Node** _Val)
+    {
+        std.ExList._Node** handle;
+
+        // This constructs the handle in place at _Ptr; the copy is skipped if the placement
+        // returns null.
+        handle = (std.ExList._Node**)AllocateAt(4u, (void*)_Ptr);
+        if (handle != null)
+        {
+            *(int*)handle = *(int*)_Val;
+        }
+    }
+
+    internal static std.RefIterator* CopyIteratorKFromFn(std.RefIterator* this_0, std.ValueRef* __value)
+    {
+        return this_0;
+    }
+
+    internal static void DestroyEyNode(std.EyList._Node* _Ptr)
+    {
+        DestroyEyNodeStorage(_Ptr, 0u);
+    }
+
+    internal static void AllocateEyNodeHandle(std.EyList._Node** _Ptr, std.EyList._Node** _Val)
+    {
+        std.EyList._Node** handle;
+
+        handle = (std.EyList._Node**)AllocateAt(4u, (void*)_Ptr);
+        if (handle != null)
+        {
+            *(int*)handle = *(int*)_Val;
+        }
+    }
+
+    internal static std.SlotIterator* CopyIteratorNFromFw(std.SlotIterator* this_0, std.ValueSlot* __value)
+    {
+        return this_0;
+    }
+
+    internal static void AllocateFvNodeHandle(std.FvList._Node** _Ptr, std.FvList._Node** _Val)
+    {
+        std.FvList._Node** handle;
+
+        handle = (std.FvList._Node**)AllocateAt(4u, (void*)_Ptr);
+        if (handle != null)
+        {
+            *(int*)handle = *(int*)_Val;
+        }
+    }
+
+    internal static std.Allocator* CopyIteratorVFromFf(std.Allocator* this_0, std.BoxedValue* __value)
+    {
+        return this_0;
+    }
+
+    internal static std.Allocator* CopyIteratorVFromFn(std.Allocator* this_0, std.ValueRef* __value)
+    {
+        return this_0;
+    }
+
+    internal static std.Allocator* CopyIteratorVFromFw(std.Allocator* this_0, std.ValueSlot* __value)
+    {
+        return this_0;
+    }
+
+    internal static void* DestroyRoom(N3.Room* this_0, uint __flags)
+    {
+        ResetRoom(this_0);
+        // Bit 1 of the flags decides whether the memory is also freed; without it only the
+        // contents are reset and the object is returned for reuse.
+        if ((__flags & 1) != 0)
+            {
+                delete((void*)this_0);
+            }
+
+            void* localReturnValue;
+
+            localReturnValue = this_0;
+    
+        return localReturnValue;
+    }
+
+    internal static N3.PointLightData* CopyPointLight(N3.PointLightData* this_0, N3.PointLightData* Unnamed0)
+    {
+        *(float*)this_0 = *(float*)Unnamed0;
+        // The fields are copied one by one in order: a float at 0, a Vector3 at 4 and a Float4 at
+        // 16, for 32 bytes, which matches the list stride.
+        CopyVector3((Vector3*)((byte*)this_0 + 4), (Vector3*)((byte*)Unnamed0 + 4));
+        CopyVector4((Float4*)((byte*)this_0 + 16), (Float4*)((byte*)Unnamed0 + 16));
+        return this_0;
+    }
+
+    internal static N3.SpotLightData* CopySpotLight(N3.SpotLightData* this_0, N3.SpotLightData* Unnamed0)
+    {
+        *(float*)this_0 = *(float*)Unnamed0;
+        CopyVector2((TextStyle*)((byte*)this_0 + 4), (TextStyle*)((byte*)Unnamed0 + 4));
+        CopyVector4((Float4*)((byte*)this_0 + 12), (Float4*)((byte*)Unnamed0 + 12));
+        // The Matrix starts at 28, which brings the element to 92 bytes, the stride used by the
+        // spot light list.
+        CopyMatrix((Matrix*)((byte*)this_0 + 28), (Matrix*)((byte*)Unnamed0 + 28));
+        return this_0;
+    }
+
+    internal static AI.NGEdge* CopyEdge(AI.NGEdge* this_0, AI.NGEdge* anEdge)
+    {
+        *(float*)this_0 = *(float*)anEdge;
+        CopyIndexPair((IndexPair*)((byte*)this_0 + 4), (IndexPair*)((byte*)anEdge + 4));
+        *(int*)((byte*)this_0 + 12) = *(int*)((byte*)anEdge + 12);
+        return this_0;
+    }
+
+    internal static AI.NGNode* CopyNode(AI.NGNode* this_0, AI.NGNode* aNode)
+    {
+        *(int*)this_0 = *(int*)aNode;
+        *(int*)((byte*)this_0 + 4) = *(int*)((byte*)aNode + 4);
+        *(int*)((byte*)this_0 + 8) = *(int*)((byte*)aNode + 8);
+        // The NGNode layout is three ints, a pair at 12, two floats, a Vector3 at 28 and an int at
+        // 40, for 44 bytes in all.
+        CopyValuePair((ValuePair*)((byte*)this_0 + 12), (ValuePair*)((byte*)aNode + 12));
+        *(float*)((byte*)this_0 + 20) = *(float*)((byte*)aNode + 20);
+        *(float*)((byte*)this_0 + 24) = *(float*)((byte*)aNode + 24);
+        CopyVector3((Vector3*)((byte*)this_0 + 28), (Vector3*)((byte*)aNode + 28));
+        *(int*)((byte*)this_0 + 40) = *(int*)((byte*)aNode + 40);
+        return this_0;
+    }
+
+    internal static N3.DecalData* CopyDecal(N3.DecalData* this_0, N3.DecalData* Unnamed0)
+    {
+        *(float*)this_0 = *(float*)Unnamed0;
+        CopyVector3((Vector3*)((byte*)this_0 + 4), (Vector3*)((byte*)Unnamed0 + 4));
+        CopyVector4((Float4*)((byte*)this_0 + 16), (Float4*)((byte*)Unnamed0 + 16));
+        *(int*)((byte*)this_0 + 32) = *(int*)((byte*)Unnamed0 + 32);
+        *(int*)((byte*)this_0 + 36) = *(int*)((byte*)Unnamed0 + 36);
+        CopyVector3((Vector3*)((byte*)this_0 + 40), (Vector3*)((byte*)Unnamed0 + 40));
+        // The string at 52 is copied through JoinStrings rather than byte by byte, so each decal
+        // keeps its own buffer.
+        JoinStrings((std.ValueBuffer*)((byte*)this_0 + 52), (std.ValueBuffer*)((byte*)Unnamed0 + 52));
+        *(float*)((byte*)this_0 + 80) = *(float*)((byte*)Unnamed0 + 80);
+        *(float*)((byte*)this_0 + 84) = *(float*)((byte*)Unnamed0 + 84);
+        return this_0;
+    }
+
+    internal static Intersection.Sphere* CopySphere(Intersection.Sphere* this_0, Intersection.Sphere* Unnamed0)
+    {
+        // The base part copies nothing, so the sphere data is only the two vectors at 4 and 16 and
+        // the floats at 28 and 32, which gives the 36-byte stride.
+        CopyCollisionObject((Intersection.CollisionObject*)this_0, (Intersection.CollisionObject*)Unnamed0);
+        CopyVector3((Vector3*)((byte*)this_0 + 4), (Vector3*)((byte*)Unnamed0 + 4));
+        CopyVector3((Vector3*)((byte*)this_0 + 16), (Vector3*)((byte*)Unnamed0 + 16));
+        *(float*)((byte*)this_0 + 28) = *(float*)((byte*)Unnamed0 + 28);
+        *(float*)((byte*)this_0 + 32) = *(float*)((byte*)Unnamed0 + 32);
+        return this_0;
+    }
+
+    internal static void* DestroyFvNodeStorage(std.FvList._Node* this_0, uint __flags)
+    {
+        ReleaseFvNodeValue(this_0);
+        // The value is destroyed first, and the node memory is freed only when flag bit 1 is set.
+        // The callers above pass 0, so they never free here.
+        if ((__flags & 1) != 0)
+            {
+                delete((void*)this_0);
+            }
+
+            void* localReturnValue;
+
+            localReturnValue = this_0;
+    
+        return localReturnValue;
+    }
+
+    internal static void* DestroyExNodeStorage(std.ExList._Node* this_0, uint __flags)
+    {
+        ReleaseExNodeValue(this_0);
+        if ((__flags & 1) != 0)
+            {
+                delete((void*)this_0);
+            }
+
+            void* localReturnValue;
+
+            localReturnValue = this_0;
+    
+        return localReturnValue;
+    }
+
+    internal static void* DestroyEyNodeStorage(std.EyList._Node* _Ptr, uint __flags)
+    {
+        ReleaseEyNodeValue(_Ptr);
+        if ((__flags & 1) != 0)
+            {
+                delete((void*)_Ptr);
+            }
+
+            void* localReturnValue;
+
+            localReturnValue = _Ptr;
+    
+        return localReturnValue;
+    }
+
+    internal static Intersection.CollisionObject* CopyCollisionObject(Intersection.CollisionObject* this_0, Intersection.CollisionObject* Unnamed0)
+    {
+        return this_0;
+    }
+
+    internal static void ReleaseFvNodeValue(std.FvList._Node* this_0)
+    {
+        // The node value starts 12 bytes into the node.
+        DestroyFvValue((std.FvValue*)((byte*)this_0 + 12));
+    }
+
+    internal static void ReleaseExNodeValue(std.ExList._Node* this_0)
+    {
+        DestroyExValue((std.ExValue*)((byte*)this_0 + 12));
+    }
+
+    internal static void ReleaseEyNodeValue(std.EyList._Node* this_0)
+    {
+        DestroyEyValue((std.EyValue*)((byte*)this_0 + 12));
+    }
+
+    internal static Matrix3* CopyMatrix3(Matrix3* s, Matrix3* aMatrix)
+    {
+        CopyMatrix3Elements(s, aMatrix);
+        return s;
+    }
+
+    internal static Matrix3* SetIdentityMatrix3(Matrix3* s)
+    {
+        float* target = (float*)s;
+
+        // Ones sit at 0, 4 and 8, which is the diagonal of a row-major 3x3.
+        target[0] = 1;
+        target[1] = 0;
+        target[2] = 0;
+        target[3] = 0;
+        target[4] = 1;
+        target[5] = 0;
+        target[6] = 0;
+        target[7] = 0;
+        target[8] = 1;
+
+        return s;
+    }
+
+    internal static Matrix3* CopyTransformToMatrix3(Matrix3* s, Matrix* aMatrix)
+    {
+        float* target = (float*)s;
+        float* source = (float*)aMatrix;
+
+        // This takes the upper-left 3x3 of a 4x4 matrix stored with a row stride of 4, skipping
+        // elements 3, 7 and 11 and the last row. Any translation in that part is dropped.
+        target[0] = source[0];
+        target[1] = source[1];
+        target[2] = source[2];
+        target[3] = source[4];
+        target[4] = source[5];
+        target[5] = source[6];
+        target[6] = source[8];
+        target[7] = source[9];
+        target[8] = source[10];
+
+        return s;
+    }
+
+    internal static void InitRoomList(RenderState* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        *(short*)((byte*)s + 4) = (short)aNrOfRecommendedItems;
+        *(short*)((byte*)s + 8) = (short)anItemIncreaseSize;
+        *(short*)((byte*)s + 6) = 0;
+        *(bool*)((byte*)s + 10) = aUseSafeModeFlag;
+
+        // The block holds capacity 4-byte pointers and is sized from the stored 16-bit capacity,
+        // so a value above 65535 is cut before allocation.
+        N3.Room** rooms = (N3.Room**)AllocateHeapBlock(*(ushort*)((byte*)s + 4) * 4u);
+        *(int*)s = (int)rooms;
+    }
+
+    internal static void InitObjectListStorage(ObjectList* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+    {
+        *(short*)((byte*)s + 4) = (short)aNrOfRecommendedItems;
+        *(short*)((byte*)s + 8) = (short)anItemIncreaseSize;
+        *(short*)((byte*)s + 6) = 0;
+        *(bool*)((byte*)s + 10) = aUseSafeModeFlag;
+
+        // Like InitRoomList, this allocates capacity times 4 bytes of instance pointers after the
+        // header fields are set.
+        N3.Instance** instances = (N3.Instance**)AllocateHeapBlock(*(ushort*)((byte*)s + 4) * 4u);
+        *(int*)s = (int)instances;
+    }
+
+    internal static IndexPair* CopyIndexPair(IndexPair* s, IndexPair* aStaticArray)
+    {
+        for (int i = 0; i < 2; i++)
+        {
+            ((int*)s)[i] = ((int*)aStaticArray)[i];
+        }
+
+        return s;
+    }
+
+    internal static ValuePair* CopyValuePair(ValuePair* s, ValuePair* aStaticArray)
+    {
+        for (int i = 0; i < 2; i++)
+        {
+            ((int*)s)[i] = ((int*)aStaticArray)[i];
+        }
+
+        return s;
+    }
+
+    internal static Matrix3* CopyMatrix3Elements(Matrix3* s, Matrix3* aMatrix)
+    {
+        float* target = (float*)s;
+        float* source = (float*)aMatrix;
+
+        for (int i = 0; i < 9; i++)
+        {
+            target[i] = source[i];
+        }
+
+        return s;
+    }
+
+    internal static TiXmlNode* AppendTextChild(TiXmlNode* s, sbyte* _value)
+    {
+        return InsertChildText(s, _value);
+    }
+
+    internal static float sinf(float _X)
+    {
+        // These float overloads widen to double for the math call and narrow the result back.
+        return (float)sin((double)_X);
+    }
+
+    internal static float sin(float _X)
+    {
+        return sinf(_X);
+    }
+
+    internal static float cosf(float _X)
+    {
+        return (float)cos((double)_X);
+    }
+
+    internal static float cos(float _X)
+    {
+        return cosf(_X);
+    }
+
+    internal static sbyte* GetAttributeName(TiXmlAttribute* s)
+    {
+        // The name string is at offset 24 of the attribute and the value string at offset 20.
+        return GetStringBuffer((TiXmlString*)((byte*)s + 24));
+    }
+
+    internal static TiXmlAttribute* GetNextAttribute(TiXmlAttribute* s)
+    {
+        return GetNextAttribute2(s);
+    }
+
+    internal static sbyte* GetAttributeValue(TiXmlAttribute* s)
+    {
+        return GetStringBuffer((TiXmlString*)((byte*)s + 20));
+    }
+
+    internal static sbyte* GetStringBuffer(TiXmlString* s)
+    {
+        // The string field holds a pointer to a block whose characters start 8 bytes in, after its
+        // header.
+        return (sbyte*)(*(int*)s + 8);
+    }
+
+    internal static sbyte* GetNodeValue(TiXmlNode* s)
+    {
+        return GetStringBuffer((TiXmlString*)((byte*)s + 32));
+    }
+
+    internal static TiXmlAttribute* GetFirstAttribute(TiXmlAttributeSet* s)
+    {
+        // The attribute list is circular with the set itself as sentinel. When the first link
+        // points back to the set, there are no attributes and null is returned.
+        TiXmlAttribute* first = (TiXmlAttribute*)(uint)*(int*)((byte*)s + 32);
+
+        if (first == (TiXmlAttribute*)s)
+        {
+            return null;
+        }
+
+        return first;
+    }
+
+    internal static TiXmlAttribute* GetElementFirstAttribute(TiXmlElement* s)
+    {
+        // The attribute set is embedded at offset 44 of the element.
+        return GetFirstAttribute((TiXmlAttributeSet*)((byte*)s + 44));
+    }
+}
