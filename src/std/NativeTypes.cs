@@ -62,6 +62,43 @@ namespace std
             Module1.AssignWideString(target, source);
         }
     }
+
+    internal struct Allocator { }
+    internal struct _Aux_cont { }
+    internal struct _Container_base_aux { }
+    internal struct _Iterator_base_aux { }
+    internal struct BoxedInserter { }
+    internal struct BoxedIterator { }
+    internal struct RefInserter { }
+    internal struct RefIterator { }
+    internal struct SlotInserter { }
+    internal struct SlotIterator { }
+    internal struct FvValue { }
+    internal struct ExValue { }
+    internal struct EyValue { }
+    internal struct EntityStatesArray { }
+    internal struct ShadowCasterStatesArray { }
+    internal struct DecalTypeArray { }
+
+    internal struct FvList
+    {
+        internal struct _Node { }
+    }
+
+    internal struct ExList
+    {
+        internal struct _Node { }
+    }
+
+    internal struct EyList
+    {
+        internal struct _Node { }
+    }
+
+    internal struct OutputStream
+    {
+        internal struct sentry { }
+    }
 }
 
 /// <summary>
