@@ -11,9 +11,120 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* p0);
 
+    /// <summary>
+    /// Native allocation: a zeroed block below 2 GB, so its address fits the 4-byte int fields
+    /// that hold pointers.
+    /// </summary>
+    [DllImport("NativeRuntime.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* AllocateHeapBlock(uint size);
+
+    [DllImport("NativeRuntime.dll", EntryPoint = "delete", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void DeallocateRaw(void* p0);
+
+    /// <summary>
+    /// The engine that CreateScene makes; GetEngine returns it.
+    /// </summary>
+    internal static unsafe N3.Engine* EngineInstance;
+
+    // The engine N3: scene, renderer, camera, fonts and AI graph.
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe N3.Engine* CreateEngine();
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe N3.CameraInstance* CreateCameraInstance();
+
+    /// <summary>
+    /// Renders one frame of the scene that the lists hold.
+    /// </summary>
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void RenderFrame(N3.Renderer* renderer, float elapsedSeconds, PointLightList* pointLights, SpotLightList* spotLights, DecalList* decals, NodeList* nodes, EdgeList* edges, [MarshalAs(UnmanagedType.U1)] bool renderRooms);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void SetRenderGamma(N3.Renderer* renderer, float gamma);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void SetRendererCamera(N3.Renderer* renderer, N3.CameraInstance* camera);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe N3.RenderTargets* GetRenderTargets(N3.Renderer* renderer);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void SetCollectorCamera(N3.RenderTargets* targets, N3.CameraInstance* camera);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe int GetFrameCount(N3.Renderer* renderer);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void SetCameraFov(N3.CameraInstance* camera, float fov);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void SetCameraAspect(N3.CameraInstance* camera, float aspect);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void SetCameraFar(N3.CameraInstance* camera, float far);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void SetCameraNear(N3.CameraInstance* camera, float near);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void EnableLightMesh(N3.LightMeshRenderTargetHelper* helper, [MarshalAs(UnmanagedType.U1)] bool enable);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void SetScissorRect(N3.Renderer* renderer, float scale, float sampleRadius, float bias, float intensity);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void SetViewport(N3.Renderer* renderer, float autoExposure, float lumMin, float lumMax, float bloomThreshold, float bloomFactor, float emissiveMultiplier);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void ResetNodeLinks(AI.NGNode* node);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void ConnectNodeEdge(AI.NGNode* node, AI.NGEdge* edge);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void ClearEdgeLinks(AI.NGEdge* edge);
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool IsFontSystemReady();
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void ReleaseAllFonts();
+
+    [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
+    internal static extern unsafe void ResetRoom(N3.Room* room);
+
     public static double sqrt(double p0)
     {
         return Math.Sqrt(p0);
+    }
+
+    public static unsafe void* memcpy(void* p0, void* p1, uint p2)
+    {
+        Buffer.MemoryCopy(p1, p0, p2, p2);
+        return p0;
+    }
+
+    public static double fabs(double p0)
+    {
+        return Math.Abs(p0);
+    }
+
+    public static double sin(double p0)
+    {
+        return Math.Sin(p0);
+    }
+
+    public static double cos(double p0)
+    {
+        return Math.Cos(p0);
+    }
+
+    public static void Sleep(int p0)
+    {
+        System.Threading.Thread.Sleep(p0);
     }
 
     /// <summary>
@@ -375,6 +486,22 @@ internal partial class Module1
         ReserveString(text, size, size);
     }
 
+    /// <summary>
+    /// A string block holds the size at 0 and the capacity at 4, then the characters at 8.
+    /// </summary>
+    internal static unsafe void ReserveString(TiXmlString* text, uint size, uint capacity)
+    {
+        uint* block = (uint*)AllocateHeapBlock(8u + capacity + 1u);
+        block[0] = size;
+        block[1] = capacity;
+        *(int*)text = (int)block;
+    }
+
+    internal static unsafe uint GetStringLength(TiXmlString* text)
+    {
+        return *(int*)text == 0 ? 0u : *(uint*)*(int*)text;
+    }
+
     internal static unsafe sbyte* GetStringBuffer2(TiXmlString* text)
     {
         return (sbyte*)(*(byte**)text + 8);
@@ -470,5 +597,31 @@ internal partial class Module1
     {
         *(void**)target = *(void**)source;
         return target;
+    }
+
+    // The std value types copy their first pointer slot, as AssignHandle does.
+    internal static unsafe void AssignHolderValue(std.ValueHolder* target, std.ValueHolder* source)
+    {
+        *(void**)target = *(void**)source;
+    }
+
+    internal static unsafe void AssignBoxedValue(std.BoxedValue* target, std.BoxedValue* source)
+    {
+        *(void**)target = *(void**)source;
+    }
+
+    internal static unsafe void AssignRefValue(std.ValueRef* target, std.ValueRef* source)
+    {
+        *(void**)target = *(void**)source;
+    }
+
+    internal static unsafe void AssignSlotValue(std.ValueSlot* target, std.ValueSlot* source)
+    {
+        *(void**)target = *(void**)source;
+    }
+
+    internal static unsafe void AssignWideString(std.HandleBase* target, std.HandleBase* source)
+    {
+        *(void**)target = *(void**)source;
     }
 }

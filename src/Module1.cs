@@ -876,6 +876,82 @@ internal unsafe partial class Module1
         return localReturnValue;
     }
 
+    /// <summary>
+    /// The vector deleting destructor of an array whose elements release nothing: as in
+    /// DestroyRoom, bit 1 of the flags frees the block.
+    /// </summary>
+    internal static void* DeleteArray<T>(T* this_0, uint __flags) where T : unmanaged
+    {
+        if ((__flags & 1) != 0)
+        {
+            delete((void*)this_0);
+        }
+
+        return this_0;
+    }
+
+    internal static void* DeletePointLightArray(N3.PointLightData* this_0, uint __flags)
+    {
+        return DeleteArray(this_0, __flags);
+    }
+
+    internal static void* DeleteSpotLightArray(N3.SpotLightData* this_0, uint __flags)
+    {
+        return DeleteArray(this_0, __flags);
+    }
+
+    internal static void* DeleteEdgeArray(AI.NGEdge* this_0, uint __flags)
+    {
+        return DeleteArray(this_0, __flags);
+    }
+
+    internal static void* DeleteNodeArray(AI.NGNode* this_0, uint __flags)
+    {
+        return DeleteArray(this_0, __flags);
+    }
+
+    internal static void* DeleteDecalArray(N3.DecalData* this_0, uint __flags)
+    {
+        // Each decal's string at 52 is released before the block, whose count sits just before
+        // the elements (NewDecalArray).
+        int* block = (int*)this_0 - 1;
+        for (int i = 0; i < *block; i++)
+        {
+            DestroyString((std.ValueBuffer*)((byte*)this_0 + i * 88 + 52));
+        }
+
+        DeleteArray(block, __flags);
+        return this_0;
+    }
+
+    /// <summary>
+    /// A ValueBuffer holds at 0 a pointer to its own NUL-terminated copy and at 4 the length; all
+    /// zero is the empty string. The new copy is made before the old one is freed, so assigning a
+    /// string to itself keeps it.
+    /// </summary>
+    internal static void AssignString(std.ValueBuffer* target, std.ValueBuffer* source)
+    {
+        int length = *(int*)((byte*)source + 4);
+        sbyte* text = null;
+
+        if (*(int*)source != 0)
+        {
+            text = (sbyte*)AllocateHeapBlock((uint)length + 1);
+            memcpy((void*)text, (void*)*(int*)source, (uint)length);
+        }
+
+        DeallocateRaw((void*)*(int*)target);
+        *(int*)target = (int)text;
+        *(int*)((byte*)target + 4) = length;
+    }
+
+    internal static void DestroyString(std.ValueBuffer* s)
+    {
+        DeallocateRaw((void*)*(int*)s);
+        *(int*)s = 0;
+        *(int*)((byte*)s + 4) = 0;
+    }
+
     internal static N3.PointLightData* CopyPointLight(N3.PointLightData* this_0, N3.PointLightData* Unnamed0)
     {
         *(float*)this_0 = *(float*)Unnamed0;
@@ -928,9 +1004,9 @@ internal unsafe partial class Module1
         *(int*)((byte*)this_0 + 32) = *(int*)((byte*)Unnamed0 + 32);
         *(int*)((byte*)this_0 + 36) = *(int*)((byte*)Unnamed0 + 36);
         CopyVector3((Vector3*)((byte*)this_0 + 40), (Vector3*)((byte*)Unnamed0 + 40));
-        // The string at 52 is copied through JoinStrings rather than byte by byte, so each decal
+        // The string at 52 is copied through AssignString rather than byte by byte, so each decal
         // keeps its own buffer.
-        JoinStrings((std.ValueBuffer*)((byte*)this_0 + 52), (std.ValueBuffer*)((byte*)Unnamed0 + 52));
+        AssignString((std.ValueBuffer*)((byte*)this_0 + 52), (std.ValueBuffer*)((byte*)Unnamed0 + 52));
         *(float*)((byte*)this_0 + 80) = *(float*)((byte*)Unnamed0 + 80);
         *(float*)((byte*)this_0 + 84) = *(float*)((byte*)Unnamed0 + 84);
         return this_0;
@@ -1016,6 +1092,19 @@ internal unsafe partial class Module1
         DestroyEyValue((std.EyValue*)((byte*)this_0 + 12));
     }
 
+    // The node values hold nothing to release, as ReleaseVector3.
+    internal static void DestroyFvValue(std.FvValue* this_0)
+    {
+    }
+
+    internal static void DestroyExValue(std.ExValue* this_0)
+    {
+    }
+
+    internal static void DestroyEyValue(std.EyValue* this_0)
+    {
+    }
+
     internal static Matrix3* CopyMatrix3(Matrix3* s, Matrix3* aMatrix)
     {
         CopyMatrix3Elements(s, aMatrix);
@@ -1092,6 +1181,115 @@ internal unsafe partial class Module1
         *(int*)s = (int)instances;
     }
 
+    /// <summary>
+    /// Fills the header as InitObjectListStorage does and hands the list aBlock, which the caller
+    /// sized for aNrOfRecommendedItems elements.
+    /// </summary>
+    private static void InitListStorage(void* s,
+      int aNrOfRecommendedItems,
+      int anItemIncreaseSize,
+      Boolean aUseSafeModeFlag,
+      void* aBlock)
+    {
+        *(short*)((byte*)s + 4) = (short)aNrOfRecommendedItems;
+        *(short*)((byte*)s + 8) = (short)anItemIncreaseSize;
+        *(short*)((byte*)s + 6) = 0;
+        *(bool*)((byte*)s + 10) = aUseSafeModeFlag;
+        *(int*)s = (int)aBlock;
+    }
+
+    internal static void InitPointLightListStorage(PointLightList* s, int aNrOfRecommendedItems, int anItemIncreaseSize, Boolean aUseSafeModeFlag)
+    {
+        InitListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag, AllocateHeapBlock((ushort)aNrOfRecommendedItems * 32u));
+    }
+
+    internal static void InitSpotLightListStorage(SpotLightList* s, int aNrOfRecommendedItems, int anItemIncreaseSize, Boolean aUseSafeModeFlag)
+    {
+        InitListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag, AllocateHeapBlock((ushort)aNrOfRecommendedItems * 92u));
+    }
+
+    internal static void InitEdgeListStorage(EdgeList* s, int aNrOfRecommendedItems, int anItemIncreaseSize, Boolean aUseSafeModeFlag)
+    {
+        InitListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag, AllocateHeapBlock((ushort)aNrOfRecommendedItems * 16u));
+    }
+
+    internal static void InitNodeListStorage(NodeList* s, int aNrOfRecommendedItems, int anItemIncreaseSize, Boolean aUseSafeModeFlag)
+    {
+        InitListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag, AllocateHeapBlock((ushort)aNrOfRecommendedItems * 44u));
+    }
+
+    internal static void InitDecalListStorage(DecalList* s, int aNrOfRecommendedItems, int anItemIncreaseSize, Boolean aUseSafeModeFlag)
+    {
+        InitListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag, NewDecalArray((ushort)aNrOfRecommendedItems));
+    }
+
+    internal static void InitSphereListStorage(SphereList* s, int aNrOfRecommendedItems, int anItemIncreaseSize, Boolean aUseSafeModeFlag)
+    {
+        InitListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag, AllocateHeapBlock((ushort)aNrOfRecommendedItems * 36u));
+    }
+
+    /// <summary>
+    /// Decals release a string, so their storage keeps the element count in the 4 bytes before
+    /// the elements, as new[] does; DeleteDecalArray reads it back.
+    /// </summary>
+    private static N3.DecalData* NewDecalArray(int aCount)
+    {
+        int* block = (int*)AllocateHeapBlock(4u + (uint)aCount * 88u);
+        *block = aCount;
+        return (N3.DecalData*)(block + 1);
+    }
+
+    /// <summary>
+    /// Moves a list into aBlock, which holds aNewCapacity elements: the count elements are copied
+    /// with the list's own copy, then the old block goes through its own delete.
+    /// </summary>
+    private static void ResizeList<T>(void* s,
+      int aNewCapacity,
+      T* aBlock,
+      uint anElementSize,
+      delegate*<T*, T*, T*> aCopy,
+      delegate*<T*, uint, void*> aDelete) where T : unmanaged
+    {
+        for (int i = 0; i < *(ushort*)((byte*)s + 6); i++)
+        {
+            aCopy((T*)((byte*)aBlock + i * anElementSize), (T*)(*(int*)s + i * anElementSize));
+        }
+
+        aDelete((T*)*(int*)s, 3u);
+        *(int*)s = (int)aBlock;
+        *(short*)((byte*)s + 4) = (short)aNewCapacity;
+    }
+
+    internal static void ResizePointLightList(PointLightList* s, int aNewCapacity)
+    {
+        ResizeList(s, aNewCapacity, (N3.PointLightData*)AllocateHeapBlock((uint)aNewCapacity * 32u), 32u, &CopyPointLight, &DeletePointLightArray);
+    }
+
+    internal static void ResizeSpotLightList(SpotLightList* s, int aNewCapacity)
+    {
+        ResizeList(s, aNewCapacity, (N3.SpotLightData*)AllocateHeapBlock((uint)aNewCapacity * 92u), 92u, &CopySpotLight, &DeleteSpotLightArray);
+    }
+
+    internal static void ResizeEdgeList(EdgeList* s, int aNewCapacity)
+    {
+        ResizeList(s, aNewCapacity, (AI.NGEdge*)AllocateHeapBlock((uint)aNewCapacity * 16u), 16u, &CopyEdge, &DeleteEdgeArray);
+    }
+
+    internal static void ResizeNodeList(NodeList* s, int aNewCapacity)
+    {
+        ResizeList(s, aNewCapacity, (AI.NGNode*)AllocateHeapBlock((uint)aNewCapacity * 44u), 44u, &CopyNode, &DeleteNodeArray);
+    }
+
+    internal static void ResizeDecalList(DecalList* s, int aNewCapacity)
+    {
+        ResizeList(s, aNewCapacity, NewDecalArray(aNewCapacity), 88u, &CopyDecal, &DeleteDecalArray);
+    }
+
+    internal static void ResizeSphereList(SphereList* s, int aNewCapacity)
+    {
+        ResizeList(s, aNewCapacity, (Intersection.Sphere*)AllocateHeapBlock((uint)aNewCapacity * 36u), 36u, &CopySphere, &DeleteArray<Intersection.Sphere>);
+    }
+
     internal static IndexPair* CopyIndexPair(IndexPair* s, IndexPair* aStaticArray)
     {
         for (int i = 0; i < 2; i++)
@@ -1130,6 +1328,40 @@ internal unsafe partial class Module1
         return InsertChildText(s, _value);
     }
 
+    /// <summary>
+    /// Links a new text node as the last child of s. Nodes have TinyXML's 32-bit layout: parent at
+    /// 16, type at 20 (4 is text), first and last child at 24 and 28, the value string at 32, the
+    /// previous and next sibling at 36 and 40.
+    /// </summary>
+    internal static TiXmlNode* InsertChildText(TiXmlNode* s, sbyte* _value)
+    {
+        byte* node = (byte*)AllocateHeapBlock(48u);
+        uint length = 0;
+
+        while (_value[length] != 0)
+        {
+            length++;
+        }
+
+        ReserveString((TiXmlString*)(node + 32), length);
+        memcpy((void*)GetStringBuffer((TiXmlString*)(node + 32)), (void*)_value, length);
+        *(int*)(node + 16) = (int)s;
+        *(int*)(node + 20) = 4;
+        *(int*)(node + 36) = *(int*)((byte*)s + 28);
+
+        if (*(int*)((byte*)s + 28) != 0)
+        {
+            *(int*)(*(int*)((byte*)s + 28) + 40) = (int)node;
+        }
+        else
+        {
+            *(int*)((byte*)s + 24) = (int)node;
+        }
+
+        *(int*)((byte*)s + 28) = (int)node;
+        return (TiXmlNode*)node;
+    }
+
     internal static float sinf(float _X)
     {
         // These float overloads widen to double for the math call and narrow the result back.
@@ -1160,6 +1392,20 @@ internal unsafe partial class Module1
     internal static TiXmlAttribute* GetNextAttribute(TiXmlAttribute* s)
     {
         return GetNextAttribute2(s);
+    }
+
+    internal static TiXmlAttribute* GetNextAttribute2(TiXmlAttribute* s)
+    {
+        TiXmlAttribute* next = (TiXmlAttribute*)*(int*)((byte*)s + 32);
+
+        // The set's sentinel closes the circular list; as in TinyXML, it is the attribute whose
+        // name and value are both empty.
+        if (GetStringLength((TiXmlString*)((byte*)next + 24)) == 0 && GetStringLength((TiXmlString*)((byte*)next + 20)) == 0)
+        {
+            return null;
+        }
+
+        return next;
     }
 
     internal static sbyte* GetAttributeValue(TiXmlAttribute* s)
