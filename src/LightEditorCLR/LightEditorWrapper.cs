@@ -64,6 +64,15 @@ namespace LightEditorCLR
         /// </summary>
         private LightEditorWrapper() { }
 
+        /// <summary>
+        /// Makes the one instance and its scene on the engine; GetInstance returns it afterwards.
+        /// </summary>
+        public static void Create()
+        {
+            ourInstance = new LightEditorWrapper();
+            ourInstance.CreateScene();
+        }
+
         public static void ShutDown()
         {
             // The scene is destroyed before the fonts are released.
@@ -377,6 +386,52 @@ namespace LightEditorCLR
             myCurrentSelectedSpot = -1;
             myCurrentSelectedNode = -1;
             myCurrentSelectedDecal = -1;
+        }
+
+        /// <summary>
+        /// The counterpart of DestroyScene: the engine, the camera and the scene's lists, each
+        /// starting at 16 items and growing by 8.
+        /// </summary>
+        private void CreateScene()
+        {
+            Module1.EngineInstance = Module1.CreateEngine();
+            myCameraInstance = Module1.CreateCameraInstance();
+
+            myEnvironmentPointLights = Module1.InitPointLightList((PointLightList*)Module1.AllocateHeapBlock(12), 16, 8, false);
+            myEnvironmentSpotLights = Module1.InitSpotLightList((SpotLightList*)Module1.AllocateHeapBlock(12), 16, 8, false);
+            myDecals = Module1.InitDecalList((DecalList*)Module1.AllocateHeapBlock(12), 16, 8, false);
+            myNodes = Module1.InitNodeList((NodeList*)Module1.AllocateHeapBlock(12), 16, 8, false);
+            myEdges = Module1.InitEdgeList((EdgeList*)Module1.AllocateHeapBlock(12), 16, 8, false);
+
+            ResetIndices();
+
+            // No frame is in flight yet, so the first Update may render.
+            myRenderIsDoneFlag = true;
+        }
+
+        /// <summary>
+        /// The scene step of Update: the renderer renders one frame of the lists with the time
+        /// accumulated since the last frame.
+        /// </summary>
+        private void UpdateScene(float someElapsedTime)
+        {
+            Module1.RenderFrame(Module1.GetRenderer(Module1.GetEngine()), myElapsedTime, myEnvironmentPointLights, myEnvironmentSpotLights, myDecals, myNodes, myEdges, myRenderRoomsFlag);
+        }
+
+        private void DestroyScene()
+        {
+            Module1.ReleasePointLightList(myEnvironmentPointLights);
+            Module1.ReleaseSpotLightList(myEnvironmentSpotLights);
+            Module1.ReleaseDecalList(myDecals);
+            Module1.ReleaseNodeList(myNodes);
+            Module1.ReleaseEdgeList(myEdges);
+
+            Module1.delete(myEnvironmentPointLights);
+            Module1.delete(myEnvironmentSpotLights);
+            Module1.delete(myDecals);
+            Module1.delete(myNodes);
+            Module1.delete(myEdges);
+            Module1.delete(myCameraInstance);
         }
     }
 }
