@@ -65,6 +65,16 @@ namespace msclr.interop
     {
         private unsafe sbyte* _ptr;
 
+        public unsafe AnsiStringMarshaler(sbyte** _to_object, string _from_object)
+        {
+            // Makes an unmanaged NUL-terminated ANSI copy on the native heap, since Dispose frees it
+            // through DeallocateRaw. The pointer handed back stays valid until then.
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(_from_object);
+            _ptr = (sbyte*)Module1.AllocateHeapBlock((uint)bytes.Length + 1);
+            Marshal.Copy(bytes, 0, (IntPtr)_ptr, bytes.Length);
+            *_to_object = _ptr;
+        }
+
         /// <summary>
         /// Frees only a non-null pointer. The field is not reset afterward, so this must run only
         /// once.
