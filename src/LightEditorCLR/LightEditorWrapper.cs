@@ -183,6 +183,125 @@ namespace LightEditorCLR
         }
 
         /// <summary>
+        /// Places a point light and selects it. The layout is the one CopyPointLight copies.
+        /// </summary>
+        public void AddPointLight(PointLightStruct aLight)
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            N3.PointLightData light = default;
+            *(float*)&light = aLight.falloff;
+            Module1.SetFloat3((Vector3*)((byte*)&light + 4), aLight.pos[0], aLight.pos[1], aLight.pos[2]);
+            Module1.SetFloat4((Float4*)((byte*)&light + 16), aLight.col[0], aLight.col[1], aLight.col[2], aLight.col[3]);
+            Module1.AddPointLight(myEnvironmentPointLights, &light);
+            myCurrentSelectedPoint = Module1.GetPointLightCount(myEnvironmentPointLights) - 1;
+            myPausedFlag = false;
+        }
+
+        /// <summary>
+        /// Places a spot light and selects it. Its matrix at 28 is row-major: the identity with the
+        /// direction in the third row and the position in the fourth.
+        /// </summary>
+        public void AddSpotLight(SpotLightStruct aLight)
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            N3.SpotLightData light = default;
+            byte* data = (byte*)&light;
+            *(float*)data = aLight.falloff;
+            Module1.SetVector2((TextStyle*)(data + 4), aLight.angles[0], aLight.angles[1]);
+            Module1.SetFloat4((Float4*)(data + 12), aLight.col[0], aLight.col[1], aLight.col[2], aLight.col[3]);
+            Module1.SetFloat4((Float4*)(data + 28), 1, 0, 0, 0);
+            Module1.SetFloat4((Float4*)(data + 44), 0, 1, 0, 0);
+            Module1.SetFloat4((Float4*)(data + 60), aLight.direction[0], aLight.direction[1], aLight.direction[2], 0);
+            Module1.SetFloat4((Float4*)(data + 76), aLight.pos[0], aLight.pos[1], aLight.pos[2], 1);
+            Module1.AddSpotLight(myEnvironmentSpotLights, &light);
+            myCurrentSelectedSpot = Module1.GetSpotLightCount(myEnvironmentSpotLights) - 1;
+            myPausedFlag = false;
+        }
+
+        /// <summary>
+        /// Places a decal and selects it. A null decalID gives the empty string.
+        /// </summary>
+        public void AddDecal(DecalStruct aDecal)
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            N3.DecalData decal = default;
+            byte* data = (byte*)&decal;
+            *(float*)data = aDecal.size;
+            Module1.SetFloat3((Vector3*)(data + 4), aDecal.pos[0], aDecal.pos[1], aDecal.pos[2]);
+            Module1.SetFloat4((Float4*)(data + 16), aDecal.col[0], aDecal.col[1], aDecal.col[2], aDecal.col[3]);
+            Module1.SetFloat3((Vector3*)(data + 40), aDecal.direction[0], aDecal.direction[1], aDecal.direction[2]);
+            *(float*)(data + 80) = aDecal.depth;
+
+            // The string at 52 only borrows the marshaled ID: the list keeps its own copy
+            // (CopyDecal), and the context frees the marshaled one.
+            using(msclr.interop.marshal_context context = new msclr.interop.marshal_context())
+            {
+                if(aDecal.decalID != null)
+                {
+                    sbyte* id;
+                    context._clean_up_list.AddLast(new msclr.interop.AnsiStringMarshaler(&id, aDecal.decalID));
+                    *(int*)(data + 52) = (int)id;
+                    *(int*)(data + 56) = System.Runtime.InteropServices.MemoryMarshal.CreateReadOnlySpanFromNullTerminated((byte*)id).Length;
+                }
+
+                Module1.AddDecal(myDecals, &decal);
+            }
+
+            myCurrentSelectedDecal = Module1.GetDecalCount(myDecals) - 1;
+            myPausedFlag = false;
+        }
+
+        /// <summary>
+        /// Places an AI node with the next id and selects it. When a node was placed before it, an
+        /// edge joins the two, its cost the distance between them.
+        /// </summary>
+        public void AddNode(float anX, float aY, float aZ)
+        {
+            while(myPausedFlag == true)
+            {
+                Module1.Sleep(1);
+            }
+
+            myPausedFlag = true;
+            AI.NGNode node = default;
+            *(int*)&node = myNodeIDCounter++;
+            Module1.SetFloat3((Vector3*)((byte*)&node + 28), anX, aY, aZ);
+
+            if(Module1.GetNodeCount(myNodes) > 0)
+            {
+                AI.NGNode* previous = Module1.GetLastNode(myNodes);
+                Vector3 distance;
+                Module1.CopyVector3(&distance, (Vector3*)((byte*)&node + 28));
+                Module1.SubtractVector3(&distance, (Vector3*)((byte*)previous + 28));
+
+                AI.NGEdge edge = default;
+                *(float*)&edge = Module1.VectorLength(&distance);
+                *(int*)((byte*)&edge + 4) = *(int*)previous;
+                *(int*)((byte*)&edge + 8) = *(int*)&node;
+                Module1.AddEdge(myEdges, &edge);
+            }
+
+            Module1.AddNode(myNodes, &node);
+            myCurrentSelectedNode = Module1.GetNodeCount(myNodes) - 1;
+            myPausedFlag = false;
+        }
+
+        /// <summary>
         /// Removes only one kind per call. The first index that is not -1 wins, checked in the
         /// order point, spot, node, decal.
         /// </summary>
