@@ -25,5 +25,32 @@ editor.DeleteSelected();
 editor.RenderRooms(false);
 editor.Update(16);
 
+// A placement selects what it placed; changing the mode clears that selection, so nothing goes.
+PointLightStruct point = new PointLightStruct { falloff = 5 };
+editor.AddPointLight(point);
+editor.SetIsLightMode((int)LightEdMode.Scene);
+editor.DeleteSelected();
+editor.Update(16);
+
+point.pos[0] = 4;
+editor.AddPointLight(point);
+SpotLightStruct spot = new SpotLightStruct { falloff = 8 };
+spot.angles[0] = 0.3f;
+spot.angles[1] = 0.6f;
+spot.direction[1] = -1;
+editor.AddSpotLight(spot);
+editor.AddDecal(new DecalStruct { size = 1, decalID = "scorch", depth = 0.5f });
+editor.AddDecal(new DecalStruct { size = 2 });
+editor.AddNode(0, 0, 0);
+editor.AddNode(3, 4, 0);
+editor.Update(16);
+
+// One item goes per call, in the order point, spot, node, decal; then nothing is selected.
+for (int i = 0; i < 5; i++)
+{
+    editor.DeleteSelected();
+    editor.Update(16);
+}
+
 Console.WriteLine($"bake progress: {editor.GetBakeProgress()}");
 LightEditorWrapper.ShutDown();
