@@ -59,6 +59,39 @@ namespace LightEditorCLR.Tests
             Assert.Contains("ssao 1.00 0.50 0.10 2.00, hdr 0.50 0.10 4.00 0.80 1.20 2.00", Frames[2]);
         }
 
+        private static string Scene(int aFrame)
+        {
+            string frame = Frames[aFrame - 1];
+            return frame.Substring(frame.IndexOf(": ") + 2, frame.IndexOf(", rooms") - frame.IndexOf(": ") - 2);
+        }
+
+        [Fact]
+        public void PlacingShowsInTheCountsAndDecalIds()
+        {
+            Assert.Equal("2 point lights, 1 spot lights, 2 decals [scorch, ], 2 nodes, 1 edges", Scene(6));
+        }
+
+        [Fact]
+        public void DeleteSelectedRemovesPointThenSpotThenNodeWithItsEdgeThenDecal()
+        {
+            Assert.Equal("1 point lights, 1 spot lights, 2 decals [scorch, ], 2 nodes, 1 edges", Scene(7));
+            Assert.Equal("1 point lights, 0 spot lights, 2 decals [scorch, ], 2 nodes, 1 edges", Scene(8));
+            Assert.Equal("1 point lights, 0 spot lights, 2 decals [scorch, ], 1 nodes, 0 edges", Scene(9));
+            Assert.Equal("1 point lights, 0 spot lights, 1 decals [scorch], 1 nodes, 0 edges", Scene(10));
+        }
+
+        [Fact]
+        public void DeleteSelectedChangesNothingOnceNothingIsSelected()
+        {
+            Assert.Equal(Scene(10), Scene(11));
+        }
+
+        [Fact]
+        public void ChangingTheModeClearsThePlacementsSelection()
+        {
+            Assert.Equal("1 point lights, 0 spot lights, 0 decals [], 0 nodes, 0 edges", Scene(5));
+        }
+
         [Fact]
         public void ShutDownReleasesTheFontsLast()
         {

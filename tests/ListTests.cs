@@ -59,5 +59,29 @@ namespace LightEditorCLR.Tests
             Assert.Equal(2, Falloff(list, 0));
             Assert.Equal(1, Falloff(list, 1));
         }
+
+        [Fact]
+        public void RemovedDecalsSlotHoldsItsOwnCopyOfTheMovedId()
+        {
+            DecalList* list = Module1.InitDecalList((DecalList*)Module1.AllocateHeapBlock(12), 16, 8, false);
+            foreach (string id in new[] { "first", "moved" })
+            {
+                N3.DecalData decal = default;
+                sbyte* text = (sbyte*)Module1.AllocateHeapBlock(8);
+                System.Text.Encoding.ASCII.GetBytes(id, new System.Span<byte>(text, 8));
+                *(int*)((byte*)&decal + 52) = (int)text;
+                *(int*)((byte*)&decal + 56) = id.Length;
+                Module1.AddDecal(list, &decal);
+            }
+
+            Module1.RemoveDecalAt(list, 0);
+
+            int first = 0, second = 1;
+            std.ValueBuffer* slot = (std.ValueBuffer*)((byte*)Module1.GetDecal(list, &first) + 52);
+            std.ValueBuffer* old = (std.ValueBuffer*)((byte*)Module1.GetDecal(list, &second) + 52);
+            Assert.NotEqual(*(int*)old, *(int*)slot);
+            Module1.DestroyString(old);
+            Assert.Equal("moved", new string((sbyte*)*(int*)slot));
+        }
     }
 }
