@@ -1336,12 +1336,7 @@ internal unsafe partial class Module1
     internal static TiXmlNode* InsertChildText(TiXmlNode* s, sbyte* _value)
     {
         byte* node = (byte*)AllocateHeapBlock(48u);
-        uint length = 0;
-
-        while (_value[length] != 0)
-        {
-            length++;
-        }
+        uint length = (uint)MemoryMarshal.CreateReadOnlySpanFromNullTerminated((byte*)_value).Length;
 
         ReserveString((TiXmlString*)(node + 32), length);
         memcpy((void*)GetStringBuffer((TiXmlString*)(node + 32)), (void*)_value, length);
