@@ -3,7 +3,8 @@ using Xunit;
 namespace LightEditorCLR.Tests
 {
     /// <summary>
-    /// The growing lists with a 12-byte header that the scene keeps its items in.
+    /// The growing lists with a 12-byte header that the scene keeps its items in, and the strings
+    /// marshaled into them.
     /// </summary>
     public unsafe class ListTests
     {
@@ -82,6 +83,22 @@ namespace LightEditorCLR.Tests
             Assert.NotEqual(*(int*)old, *(int*)slot);
             Module1.DestroyString(old);
             Assert.Equal("moved", new string((sbyte*)*(int*)slot));
+        }
+
+        [Fact]
+        public void DisposingAMarshalerTwiceFreesItsStringOnce()
+        {
+            sbyte* ansi;
+            char* wide;
+            msclr.interop.AnsiStringMarshaler ansiMarshaler = new msclr.interop.AnsiStringMarshaler(&ansi, "scorch");
+            msclr.interop.UnicodeStringMarshaler wideMarshaler = new msclr.interop.UnicodeStringMarshaler(&wide, "scorch");
+            ansiMarshaler.Dispose();
+            ansiMarshaler.Dispose();
+            wideMarshaler.Dispose();
+            wideMarshaler.Dispose();
+
+            // A block freed twice would be handed out twice.
+            Assert.NotEqual((System.IntPtr)Module1.AllocateHeapBlock(7), (System.IntPtr)Module1.AllocateHeapBlock(7));
         }
     }
 }

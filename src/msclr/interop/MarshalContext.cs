@@ -27,8 +27,7 @@ namespace msclr.interop
 
         private void CleanUp()
         {
-            // The list is not cleared afterward, so a second Dispose disposes the same entries
-            // again.
+            // The list is cleared afterward, so a second Dispose disposes nothing again.
             foreach (object node in _clean_up_list)
             {
                 IDisposable disposable = node as IDisposable;
@@ -37,6 +36,7 @@ namespace msclr.interop
                     disposable.Dispose();
                 }
             }
+            _clean_up_list.Clear();
         }
 
         protected virtual void Dispose(bool disposing)
@@ -76,14 +76,14 @@ namespace msclr.interop
         }
 
         /// <summary>
-        /// Frees only a non-null pointer. The field is not reset afterward, so this must run only
-        /// once.
+        /// Frees only a non-null pointer and resets it, so a second call frees nothing.
         /// </summary>
         private unsafe void ReleasePointer()
         {
             if (_ptr != null)
             {
                 Module1.DeallocateRaw((void*)_ptr);
+                _ptr = null;
             }
         }
 
@@ -116,6 +116,7 @@ namespace msclr.interop
             if (_ip != IntPtr.Zero)
             {
                 Marshal.FreeHGlobal(_ip);
+                _ip = IntPtr.Zero;
             }
         }
 
