@@ -1,3 +1,5 @@
+using System.Threading;
+
 namespace LightEditorCLR
 {
     public unsafe partial class LightEditorWrapper
@@ -19,11 +21,11 @@ namespace LightEditorCLR
         private int myCurrentSelectedDecal;
 
         /// <summary>
-        /// myPausedFlag works as a busy flag. Each edit waits until it is false, holds it while
-        /// touching native state, then clears it.
+        /// myPausedFlag works as a busy flag. Each edit waits until it turns it from false to true
+        /// in one step, holds it while touching native state, then clears it.
         /// </summary>
         private bool myRenderIsDoneFlag;
-        private bool myPausedFlag;
+        private volatile bool myPausedFlag;
         /// <summary>
         /// myUpdateActive is true only while Update runs the scene step, so the SSAO and HDR
         /// setters can wait it out.
@@ -97,9 +99,8 @@ namespace LightEditorCLR
             // the frame is skipped and the accumulated time is kept.
             if(myRenderIsDoneFlag == true)
             {
-                if(myPausedFlag == false)
+                if(Interlocked.Exchange(ref myPausedFlag, true) == false)
                 {
-                    myPausedFlag = true;
                     myUpdateActive = true;
                     UpdateScene(someElapsedTime);
 
@@ -127,12 +128,11 @@ namespace LightEditorCLR
         /// </summary>
         public void PitchCamera(float aPitch)
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
             Module1.SetCameraFov(myCameraInstance, aPitch);
             myPausedFlag = false;
         }
@@ -142,12 +142,11 @@ namespace LightEditorCLR
         /// </summary>
         public void YawCamera(float aYaw)
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
             Module1.SetCameraAspect(myCameraInstance, aYaw);
             myPausedFlag = false;
         }
@@ -157,12 +156,11 @@ namespace LightEditorCLR
         /// </summary>
         public void Zoom(float aZoom)
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
             Module1.SetCameraFar(myCameraInstance, aZoom);
             myPausedFlag = false;
         }
@@ -172,12 +170,11 @@ namespace LightEditorCLR
         /// </summary>
         public void Strafe(float aStrafe)
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
             Module1.SetCameraNear(myCameraInstance, aStrafe);
             myPausedFlag = false;
         }
@@ -187,12 +184,11 @@ namespace LightEditorCLR
         /// </summary>
         public void AddPointLight(PointLightStruct aLight)
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
             N3.PointLightData light = default;
             *(float*)&light = aLight.falloff;
             Module1.SetFloat3((Vector3*)((byte*)&light + 4), aLight.pos[0], aLight.pos[1], aLight.pos[2]);
@@ -208,12 +204,11 @@ namespace LightEditorCLR
         /// </summary>
         public void AddSpotLight(SpotLightStruct aLight)
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
             N3.SpotLightData light = default;
             byte* data = (byte*)&light;
             *(float*)data = aLight.falloff;
@@ -233,12 +228,11 @@ namespace LightEditorCLR
         /// </summary>
         public void AddDecal(DecalStruct aDecal)
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
             N3.DecalData decal = default;
             byte* data = (byte*)&decal;
             *(float*)data = aDecal.size;
@@ -272,12 +266,11 @@ namespace LightEditorCLR
         /// </summary>
         public void AddNode(float anX, float aY, float aZ)
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
             AI.NGNode node = default;
             *(int*)&node = myNodeIDCounter++;
             Module1.SetFloat3((Vector3*)((byte*)&node + 28), anX, aY, aZ);
@@ -334,7 +327,7 @@ namespace LightEditorCLR
 
         public void RemoveSelectedPointLight()
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
@@ -343,55 +336,54 @@ namespace LightEditorCLR
             // call is a no-op.
             if(myCurrentSelectedPoint != -1)
             {
-                myPausedFlag = true;
                 Module1.RemovePointLightAt(myEnvironmentPointLights, myCurrentSelectedPoint);
                 myCurrentSelectedPoint = -1;
-                myPausedFlag = false;
             }
+
+            myPausedFlag = false;
         }
 
         public void RemoveSelectedSpotLight()
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
             if(myCurrentSelectedSpot != -1)
             {
-                myPausedFlag = true;
                 Module1.RemoveSpotLightAt(myEnvironmentSpotLights, myCurrentSelectedSpot);
                 myCurrentSelectedSpot = -1;
-                myPausedFlag = false;
             }
+
+            myPausedFlag = false;
         }
 
         public void RemoveSelectedDecal()
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
             if(myCurrentSelectedDecal != -1)
             {
-                myPausedFlag = true;
                 Module1.RemoveDecalAt(myDecals, myCurrentSelectedDecal);
                 myCurrentSelectedDecal = -1;
-                myPausedFlag = false;
             }
+
+            myPausedFlag = false;
         }
 
         public void RemoveSelectedNode()
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
             if(myCurrentSelectedNode != -1)
             {
-                myPausedFlag = true;
                 //RemoveNode
                 
                 if(myCurrentSelectedNode == Module1.GetNodeCount(myNodes) - 1)
@@ -415,9 +407,9 @@ namespace LightEditorCLR
                     myCurrentSelectedNode = -1;
                 }
 
-                myPausedFlag = false;
-
             }
+
+            myPausedFlag = false;
         }
 
         /// <summary>
@@ -437,12 +429,11 @@ namespace LightEditorCLR
 
         public void SetIsLightMode(int aMode)
         {
-            while(myPausedFlag == true)
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
             {
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
             // Changing mode clears every selection, so an index from one list is never applied to
             // another.
             ResetIndices();
@@ -451,8 +442,8 @@ namespace LightEditorCLR
         }
 
         /// <summary>
-        /// Waits for render completion and then for the scene update to finish. It does not wait on
-        /// myPausedFlag before taking it. The four values are passed through SetScissorRect.
+        /// Waits for render completion and then for the scene update to finish, then takes the busy
+        /// flag like the other edits. The four values are passed through SetScissorRect.
         /// </summary>
         public void UpdateSSAO(float aScale, float aSampleRadius, float aBias, float anIntensity)
         {
@@ -467,9 +458,11 @@ namespace LightEditorCLR
                 Module1.Sleep(1);
             }
 
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
+            {
+                Module1.Sleep(1);
+            }
 
-
-            myPausedFlag = true;
             Module1.SetScissorRect(Module1.GetRenderer(Module1.GetEngine()), aScale, aSampleRadius, aBias, anIntensity);
             myPausedFlag = false;
         }
@@ -490,7 +483,11 @@ namespace LightEditorCLR
                 Module1.Sleep(1);
             }
 
-            myPausedFlag = true;
+            while(Interlocked.Exchange(ref myPausedFlag, true) == true)
+            {
+                Module1.Sleep(1);
+            }
+
             Module1.SetViewport(Module1.GetRenderer(Module1.GetEngine()), anAutoExposure, aLumMin, aLumMax, aBloomThresh, aBloomFactor, anEmissiveMultiplier);
             myPausedFlag = false;
 
