@@ -92,24 +92,16 @@ internal unsafe partial class Module1
       ObjectList* s,
       int* anIndex)
     {
-        N3.Instance** localReturnValue;
-
         // The index is cut to 16 bits to match the ushort count. Each slot is a 4-byte pointer, so
         // index 3 is 12 bytes past the element pointer.
-        localReturnValue = (N3.Instance**)(*(int*)s + (ushort)*anIndex * 4);
-    
-        return localReturnValue;
+        return (N3.Instance**)(*(int*)s + (ushort)*anIndex * 4);
     }
 
     internal static int GetObjectListCount(
       ObjectList* s)
     {
-        int localReturnValue;
-
         // The count is the ushort at offset 6, read without sign, so it ranges from 0 to 65535.
-        localReturnValue = *(ushort*)((byte*)s + 6);
-    
-        return localReturnValue;
+        return *(ushort*)((byte*)s + 6);
     }
 
     internal static PointLightList* InitPointLightList(
@@ -147,11 +139,7 @@ internal unsafe partial class Module1
       PointLightList* s,
       int* anIndex)
     {
-        N3.PointLightData* localReturnValue;
-
-        localReturnValue = (N3.PointLightData*)(*(int*)s + (ushort)*anIndex * 32);
-    
-        return localReturnValue;
+        return (N3.PointLightData*)(*(int*)s + (ushort)*anIndex * 32);
     }
 
     internal static void AddPointLight(
@@ -197,11 +185,7 @@ internal unsafe partial class Module1
     internal static int GetPointLightCount(
       PointLightList* s)
     {
-        int localReturnValue;
-
-        localReturnValue = *(ushort*)((byte*)s + 6);
-    
-        return localReturnValue;
+        return *(ushort*)((byte*)s + 6);
     }
 
     internal static SpotLightList* InitSpotLightList(
@@ -237,11 +221,7 @@ internal unsafe partial class Module1
       SpotLightList* s,
       int* anIndex)
     {
-        N3.SpotLightData* localReturnValue;
-
-        localReturnValue = (N3.SpotLightData*)(*(int*)s + (ushort)*anIndex * 92);
-    
-        return localReturnValue;
+        return (N3.SpotLightData*)(*(int*)s + (ushort)*anIndex * 92);
     }
 
     internal static void AddSpotLight(
@@ -280,11 +260,7 @@ internal unsafe partial class Module1
     internal static int GetSpotLightCount(
       SpotLightList* s)
     {
-        int localReturnValue;
-
-        localReturnValue = *(ushort*)((byte*)s + 6);
-    
-        return localReturnValue;
+        return *(ushort*)((byte*)s + 6);
     }
 
     internal static EdgeList* InitEdgeList(
@@ -340,22 +316,14 @@ internal unsafe partial class Module1
       EdgeList* s,
       int* anIndex)
     {
-        AI.NGEdge* localReturnValue;
-
-        localReturnValue = (AI.NGEdge*)(*(int*)s + (ushort)*anIndex * 16);
-    
-        return localReturnValue;
+        return (AI.NGEdge*)(*(int*)s + (ushort)*anIndex * 16);
     }
 
     internal static AI.NGEdge* GetLastEdge(
       EdgeList* s)
     {
-        AI.NGEdge* localReturnValue;
-
         // The last element is at count - 1; the list must not be empty when this is called.
-        localReturnValue = (AI.NGEdge*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 16);
-    
-        return localReturnValue;
+        return (AI.NGEdge*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 16);
     }
 
     internal static void AddEdge(
@@ -388,11 +356,7 @@ internal unsafe partial class Module1
     internal static int GetEdgeCount(
       EdgeList* s)
     {
-        int localReturnValue;
-
-        localReturnValue = *(ushort*)((byte*)s + 6);
-    
-        return localReturnValue;
+        return *(ushort*)((byte*)s + 6);
     }
 
     internal static NodeList* InitNodeList(
@@ -446,22 +410,14 @@ internal unsafe partial class Module1
       NodeList* s,
       int* anIndex)
     {
-        AI.NGNode* localReturnValue;
-
-        localReturnValue = (AI.NGNode*)(*(int*)s + (ushort)*anIndex * 44);
-    
-        return localReturnValue;
+        return (AI.NGNode*)(*(int*)s + (ushort)*anIndex * 44);
     }
 
     internal static AI.NGNode* GetLastNode(
       NodeList* s)
     {
-        AI.NGNode* localReturnValue;
-
         // The last node is at count - 1 with 44-byte nodes; the list must not be empty.
-        localReturnValue = (AI.NGNode*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 44);
-    
-        return localReturnValue;
+        return (AI.NGNode*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 44);
     }
 
     internal static void AddNode(
@@ -494,11 +450,7 @@ internal unsafe partial class Module1
     internal static int GetNodeCount(
       NodeList* s)
     {
-        int localReturnValue;
-
-        localReturnValue = *(ushort*)((byte*)s + 6);
-    
-        return localReturnValue;
+        return *(ushort*)((byte*)s + 6);
     }
 
     internal static DecalList* InitDecalList(
@@ -534,11 +486,7 @@ internal unsafe partial class Module1
       DecalList* s,
       int* anIndex)
     {
-        N3.DecalData* localReturnValue;
-
-        localReturnValue = (N3.DecalData*)(*(int*)s + (ushort)*anIndex * 88);
-    
-        return localReturnValue;
+        return (N3.DecalData*)(*(int*)s + (ushort)*anIndex * 88);
     }
 
     internal static void AddDecal(
@@ -577,11 +525,7 @@ internal unsafe partial class Module1
     internal static int GetDecalCount(
       DecalList* s)
     {
-        int localReturnValue;
-
-        localReturnValue = *(ushort*)((byte*)s + 6);
-    
-        return localReturnValue;
+        return *(ushort*)((byte*)s + 6);
     }
 
     internal static SphereList* InitSphereList(
@@ -599,21 +543,13 @@ internal unsafe partial class Module1
       SphereList* s,
       int* anIndex)
     {
-        Intersection.Sphere* localReturnValue;
-
-        localReturnValue = (Intersection.Sphere*)(*(int*)s + (ushort)*anIndex * 36);
-    
-        return localReturnValue;
+        return (Intersection.Sphere*)(*(int*)s + (ushort)*anIndex * 36);
     }
 
     internal static Intersection.Sphere* GetLastSphere(
       SphereList* s)
     {
-        Intersection.Sphere* localReturnValue;
-
-        localReturnValue = (Intersection.Sphere*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 36);
-    
-        return localReturnValue;
+        return (Intersection.Sphere*)(*(int*)s + (*(ushort*)((byte*)s + 6) - 1) * 36);
     }
 
     internal static void AddSphere(
@@ -865,15 +801,11 @@ internal unsafe partial class Module1
         // Bit 1 of the flags decides whether the memory is also freed; without it only the
         // contents are reset and the object is returned for reuse.
         if ((__flags & 1) != 0)
-            {
-                delete((void*)this_0);
-            }
+        {
+            delete((void*)this_0);
+        }
 
-            void* localReturnValue;
-
-            localReturnValue = this_0;
-    
-        return localReturnValue;
+        return this_0;
     }
 
     /// <summary>
@@ -1030,45 +962,33 @@ internal unsafe partial class Module1
         // The value is destroyed first, and the node memory is freed only when flag bit 1 is set.
         // The callers above pass 0, so they never free here.
         if ((__flags & 1) != 0)
-            {
-                delete((void*)this_0);
-            }
+        {
+            delete((void*)this_0);
+        }
 
-            void* localReturnValue;
-
-            localReturnValue = this_0;
-    
-        return localReturnValue;
+        return this_0;
     }
 
     internal static void* DestroyExNodeStorage(std.ExList._Node* this_0, uint __flags)
     {
         ReleaseExNodeValue(this_0);
         if ((__flags & 1) != 0)
-            {
-                delete((void*)this_0);
-            }
+        {
+            delete((void*)this_0);
+        }
 
-            void* localReturnValue;
-
-            localReturnValue = this_0;
-    
-        return localReturnValue;
+        return this_0;
     }
 
     internal static void* DestroyEyNodeStorage(std.EyList._Node* _Ptr, uint __flags)
     {
         ReleaseEyNodeValue(_Ptr);
         if ((__flags & 1) != 0)
-            {
-                delete((void*)_Ptr);
-            }
+        {
+            delete((void*)_Ptr);
+        }
 
-            void* localReturnValue;
-
-            localReturnValue = _Ptr;
-    
-        return localReturnValue;
+        return _Ptr;
     }
 
     internal static Intersection.CollisionObject* CopyCollisionObject(Intersection.CollisionObject* this_0, Intersection.CollisionObject* Unnamed0)
