@@ -9,7 +9,7 @@ internal partial class Module1
     /// </summary>
     [DllImport("NativeRuntime.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void delete(void* p0);
+    public static extern unsafe void delete(void* pointer);
 
     /// <summary>
     /// Native allocation: a zeroed block below 2 GB, so its address fits the 4-byte int fields
@@ -21,7 +21,7 @@ internal partial class Module1
 
     [DllImport("NativeRuntime.dll", EntryPoint = "delete", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DeallocateRaw(void* p0);
+    public static extern unsafe void DeallocateRaw(void* pointer);
 
     /// <summary>
     /// The engine that CreateScene makes; GetEngine returns it.
@@ -96,35 +96,35 @@ internal partial class Module1
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
     internal static extern unsafe void ResetRoom(N3.Room* room);
 
-    public static double sqrt(double p0)
+    public static double sqrt(double value)
     {
-        return Math.Sqrt(p0);
+        return Math.Sqrt(value);
     }
 
-    public static unsafe void* memcpy(void* p0, void* p1, uint p2)
+    public static unsafe void* memcpy(void* destination, void* source, uint count)
     {
-        Buffer.MemoryCopy(p1, p0, p2, p2);
-        return p0;
+        Buffer.MemoryCopy(source, destination, count, count);
+        return destination;
     }
 
-    public static double fabs(double p0)
+    public static double fabs(double value)
     {
-        return Math.Abs(p0);
+        return Math.Abs(value);
     }
 
-    public static double sin(double p0)
+    public static double sin(double value)
     {
-        return Math.Sin(p0);
+        return Math.Sin(value);
     }
 
-    public static double cos(double p0)
+    public static double cos(double value)
     {
-        return Math.Cos(p0);
+        return Math.Cos(value);
     }
 
-    public static void Sleep(int p0)
+    public static void Sleep(int milliseconds)
     {
-        System.Threading.Thread.Sleep(p0);
+        System.Threading.Thread.Sleep(milliseconds);
     }
 
     /// <summary>

@@ -701,28 +701,28 @@ internal unsafe partial class Module1
             }
     }
 
-    internal static std.BoxedInserter* CopyIteratorFromFf(std.BoxedInserter* this_0, std.BoxedValue* __value)
+    internal static std.BoxedInserter* CopyIteratorFromFf(std.BoxedInserter* s, std.BoxedValue* __value)
     {
-        return this_0;
+        return s;
     }
 
-    internal static std.RefInserter* CopyIteratorFromFn(std.RefInserter* this_0, std.ValueRef* __value)
+    internal static std.RefInserter* CopyIteratorFromFn(std.RefInserter* s, std.ValueRef* __value)
     {
-        return this_0;
+        return s;
     }
 
-    internal static std.SlotInserter* CopyIteratorFromFw(std.SlotInserter* this_0, std.ValueSlot* __value)
+    internal static std.SlotInserter* CopyIteratorFromFw(std.SlotInserter* s, std.ValueSlot* __value)
     {
-        return this_0;
+        return s;
     }
 
     internal static void ReleaseFvNodeHandle(std.FvList._Node** _Ptr)
     {
     }
 
-    internal static std.BoxedIterator* CopyIteratorHFromFf(std.BoxedIterator* this_0, std.BoxedValue* __value)
+    internal static std.BoxedIterator* CopyIteratorHFromFf(std.BoxedIterator* s, std.BoxedValue* __value)
     {
-        return this_0;
+        return s;
     }
 
     internal static void DestroyExNode(std.ExList._Node* _Ptr)
@@ -743,9 +743,9 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static std.RefIterator* CopyIteratorKFromFn(std.RefIterator* this_0, std.ValueRef* __value)
+    internal static std.RefIterator* CopyIteratorKFromFn(std.RefIterator* s, std.ValueRef* __value)
     {
-        return this_0;
+        return s;
     }
 
     internal static void DestroyEyNode(std.EyList._Node* _Ptr)
@@ -764,9 +764,9 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static std.SlotIterator* CopyIteratorNFromFw(std.SlotIterator* this_0, std.ValueSlot* __value)
+    internal static std.SlotIterator* CopyIteratorNFromFw(std.SlotIterator* s, std.ValueSlot* __value)
     {
-        return this_0;
+        return s;
     }
 
     internal static void AllocateFvNodeHandle(std.FvList._Node** _Ptr, std.FvList._Node** _Val)
@@ -780,80 +780,80 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static std.Allocator* CopyIteratorVFromFf(std.Allocator* this_0, std.BoxedValue* __value)
+    internal static std.Allocator* CopyIteratorVFromFf(std.Allocator* s, std.BoxedValue* __value)
     {
-        return this_0;
+        return s;
     }
 
-    internal static std.Allocator* CopyIteratorVFromFn(std.Allocator* this_0, std.ValueRef* __value)
+    internal static std.Allocator* CopyIteratorVFromFn(std.Allocator* s, std.ValueRef* __value)
     {
-        return this_0;
+        return s;
     }
 
-    internal static std.Allocator* CopyIteratorVFromFw(std.Allocator* this_0, std.ValueSlot* __value)
+    internal static std.Allocator* CopyIteratorVFromFw(std.Allocator* s, std.ValueSlot* __value)
     {
-        return this_0;
+        return s;
     }
 
-    internal static void* DestroyRoom(N3.Room* this_0, uint __flags)
+    internal static void* DestroyRoom(N3.Room* s, uint __flags)
     {
-        ResetRoom(this_0);
+        ResetRoom(s);
         // Bit 1 of the flags decides whether the memory is also freed; without it only the
         // contents are reset and the object is returned for reuse.
         if ((__flags & 1) != 0)
         {
-            delete((void*)this_0);
+            delete((void*)s);
         }
 
-        return this_0;
+        return s;
     }
 
     /// <summary>
     /// The vector deleting destructor of an array whose elements release nothing: as in
     /// DestroyRoom, bit 1 of the flags frees the block.
     /// </summary>
-    internal static void* DeleteArray<T>(T* this_0, uint __flags) where T : unmanaged
+    internal static void* DeleteArray<T>(T* s, uint __flags) where T : unmanaged
     {
         if ((__flags & 1) != 0)
         {
-            delete((void*)this_0);
+            delete((void*)s);
         }
 
-        return this_0;
+        return s;
     }
 
-    internal static void* DeletePointLightArray(N3.PointLightData* this_0, uint __flags)
+    internal static void* DeletePointLightArray(N3.PointLightData* s, uint __flags)
     {
-        return DeleteArray(this_0, __flags);
+        return DeleteArray(s, __flags);
     }
 
-    internal static void* DeleteSpotLightArray(N3.SpotLightData* this_0, uint __flags)
+    internal static void* DeleteSpotLightArray(N3.SpotLightData* s, uint __flags)
     {
-        return DeleteArray(this_0, __flags);
+        return DeleteArray(s, __flags);
     }
 
-    internal static void* DeleteEdgeArray(AI.NGEdge* this_0, uint __flags)
+    internal static void* DeleteEdgeArray(AI.NGEdge* s, uint __flags)
     {
-        return DeleteArray(this_0, __flags);
+        return DeleteArray(s, __flags);
     }
 
-    internal static void* DeleteNodeArray(AI.NGNode* this_0, uint __flags)
+    internal static void* DeleteNodeArray(AI.NGNode* s, uint __flags)
     {
-        return DeleteArray(this_0, __flags);
+        return DeleteArray(s, __flags);
     }
 
-    internal static void* DeleteDecalArray(N3.DecalData* this_0, uint __flags)
+    internal static void* DeleteDecalArray(N3.DecalData* s, uint __flags)
     {
         // Each decal's string at 52 is released before the block, whose count sits just before
         // the elements (NewDecalArray).
-        int* block = (int*)this_0 - 1;
+        int* block = (int*)s - 1;
         for (int i = 0; i < *block; i++)
         {
-            DestroyString((std.ValueBuffer*)((byte*)this_0 + i * 88 + 52));
+            DestroyString((std.ValueBuffer*)((byte*)s + i * 88 + 52));
         }
 
         DeleteArray(block, __flags);
-        return this_0;
+        return s;
     }
 
     /// <summary>
@@ -884,100 +884,100 @@ internal unsafe partial class Module1
         *(int*)((byte*)s + 4) = 0;
     }
 
-    internal static N3.PointLightData* CopyPointLight(N3.PointLightData* this_0, N3.PointLightData* Unnamed0)
+    internal static N3.PointLightData* CopyPointLight(N3.PointLightData* s, N3.PointLightData* aLight)
     {
-        *(float*)this_0 = *(float*)Unnamed0;
+        *(float*)s = *(float*)aLight;
         // The fields are copied one by one in order: a float at 0, a Vector3 at 4 and a Float4 at
         // 16, for 32 bytes, which matches the list stride.
-        CopyVector3((Vector3*)((byte*)this_0 + 4), (Vector3*)((byte*)Unnamed0 + 4));
-        CopyVector4((Float4*)((byte*)this_0 + 16), (Float4*)((byte*)Unnamed0 + 16));
-        return this_0;
+        CopyVector3((Vector3*)((byte*)s + 4), (Vector3*)((byte*)aLight + 4));
+        CopyVector4((Float4*)((byte*)s + 16), (Float4*)((byte*)aLight + 16));
+        return s;
     }
 
-    internal static N3.SpotLightData* CopySpotLight(N3.SpotLightData* this_0, N3.SpotLightData* Unnamed0)
+    internal static N3.SpotLightData* CopySpotLight(N3.SpotLightData* s, N3.SpotLightData* aLight)
     {
-        *(float*)this_0 = *(float*)Unnamed0;
-        CopyVector2((TextStyle*)((byte*)this_0 + 4), (TextStyle*)((byte*)Unnamed0 + 4));
-        CopyVector4((Float4*)((byte*)this_0 + 12), (Float4*)((byte*)Unnamed0 + 12));
+        *(float*)s = *(float*)aLight;
+        CopyVector2((TextStyle*)((byte*)s + 4), (TextStyle*)((byte*)aLight + 4));
+        CopyVector4((Float4*)((byte*)s + 12), (Float4*)((byte*)aLight + 12));
         // The Matrix starts at 28, which brings the element to 92 bytes, the stride used by the
         // spot light list.
-        CopyMatrix((Matrix*)((byte*)this_0 + 28), (Matrix*)((byte*)Unnamed0 + 28));
-        return this_0;
+        CopyMatrix((Matrix*)((byte*)s + 28), (Matrix*)((byte*)aLight + 28));
+        return s;
     }
 
-    internal static AI.NGEdge* CopyEdge(AI.NGEdge* this_0, AI.NGEdge* anEdge)
+    internal static AI.NGEdge* CopyEdge(AI.NGEdge* s, AI.NGEdge* anEdge)
     {
-        *(float*)this_0 = *(float*)anEdge;
-        CopyIndexPair((IndexPair*)((byte*)this_0 + 4), (IndexPair*)((byte*)anEdge + 4));
-        *(int*)((byte*)this_0 + 12) = *(int*)((byte*)anEdge + 12);
-        return this_0;
+        *(float*)s = *(float*)anEdge;
+        CopyIndexPair((IndexPair*)((byte*)s + 4), (IndexPair*)((byte*)anEdge + 4));
+        *(int*)((byte*)s + 12) = *(int*)((byte*)anEdge + 12);
+        return s;
     }
 
-    internal static AI.NGNode* CopyNode(AI.NGNode* this_0, AI.NGNode* aNode)
+    internal static AI.NGNode* CopyNode(AI.NGNode* s, AI.NGNode* aNode)
     {
-        *(int*)this_0 = *(int*)aNode;
-        *(int*)((byte*)this_0 + 4) = *(int*)((byte*)aNode + 4);
-        *(int*)((byte*)this_0 + 8) = *(int*)((byte*)aNode + 8);
+        *(int*)s = *(int*)aNode;
+        *(int*)((byte*)s + 4) = *(int*)((byte*)aNode + 4);
+        *(int*)((byte*)s + 8) = *(int*)((byte*)aNode + 8);
         // The NGNode layout is three ints, a pair at 12, two floats, a Vector3 at 28 and an int at
         // 40, for 44 bytes in all.
-        CopyValuePair((ValuePair*)((byte*)this_0 + 12), (ValuePair*)((byte*)aNode + 12));
-        *(float*)((byte*)this_0 + 20) = *(float*)((byte*)aNode + 20);
-        *(float*)((byte*)this_0 + 24) = *(float*)((byte*)aNode + 24);
-        CopyVector3((Vector3*)((byte*)this_0 + 28), (Vector3*)((byte*)aNode + 28));
-        *(int*)((byte*)this_0 + 40) = *(int*)((byte*)aNode + 40);
-        return this_0;
+        CopyValuePair((ValuePair*)((byte*)s + 12), (ValuePair*)((byte*)aNode + 12));
+        *(float*)((byte*)s + 20) = *(float*)((byte*)aNode + 20);
+        *(float*)((byte*)s + 24) = *(float*)((byte*)aNode + 24);
+        CopyVector3((Vector3*)((byte*)s + 28), (Vector3*)((byte*)aNode + 28));
+        *(int*)((byte*)s + 40) = *(int*)((byte*)aNode + 40);
+        return s;
     }
 
-    internal static N3.DecalData* CopyDecal(N3.DecalData* this_0, N3.DecalData* Unnamed0)
+    internal static N3.DecalData* CopyDecal(N3.DecalData* s, N3.DecalData* aDecal)
     {
-        *(float*)this_0 = *(float*)Unnamed0;
-        CopyVector3((Vector3*)((byte*)this_0 + 4), (Vector3*)((byte*)Unnamed0 + 4));
-        CopyVector4((Float4*)((byte*)this_0 + 16), (Float4*)((byte*)Unnamed0 + 16));
-        *(int*)((byte*)this_0 + 32) = *(int*)((byte*)Unnamed0 + 32);
-        *(int*)((byte*)this_0 + 36) = *(int*)((byte*)Unnamed0 + 36);
-        CopyVector3((Vector3*)((byte*)this_0 + 40), (Vector3*)((byte*)Unnamed0 + 40));
+        *(float*)s = *(float*)aDecal;
+        CopyVector3((Vector3*)((byte*)s + 4), (Vector3*)((byte*)aDecal + 4));
+        CopyVector4((Float4*)((byte*)s + 16), (Float4*)((byte*)aDecal + 16));
+        *(int*)((byte*)s + 32) = *(int*)((byte*)aDecal + 32);
+        *(int*)((byte*)s + 36) = *(int*)((byte*)aDecal + 36);
+        CopyVector3((Vector3*)((byte*)s + 40), (Vector3*)((byte*)aDecal + 40));
         // The string at 52 is copied through AssignString rather than byte by byte, so each decal
         // keeps its own buffer.
-        AssignString((std.ValueBuffer*)((byte*)this_0 + 52), (std.ValueBuffer*)((byte*)Unnamed0 + 52));
-        *(float*)((byte*)this_0 + 80) = *(float*)((byte*)Unnamed0 + 80);
-        *(float*)((byte*)this_0 + 84) = *(float*)((byte*)Unnamed0 + 84);
-        return this_0;
+        AssignString((std.ValueBuffer*)((byte*)s + 52), (std.ValueBuffer*)((byte*)aDecal + 52));
+        *(float*)((byte*)s + 80) = *(float*)((byte*)aDecal + 80);
+        *(float*)((byte*)s + 84) = *(float*)((byte*)aDecal + 84);
+        return s;
     }
 
-    internal static Intersection.Sphere* CopySphere(Intersection.Sphere* this_0, Intersection.Sphere* Unnamed0)
+    internal static Intersection.Sphere* CopySphere(Intersection.Sphere* s, Intersection.Sphere* aSphere)
     {
         // The base part copies nothing, so the sphere data is only the two vectors at 4 and 16 and
         // the floats at 28 and 32, which gives the 36-byte stride.
-        CopyCollisionObject((Intersection.CollisionObject*)this_0, (Intersection.CollisionObject*)Unnamed0);
-        CopyVector3((Vector3*)((byte*)this_0 + 4), (Vector3*)((byte*)Unnamed0 + 4));
-        CopyVector3((Vector3*)((byte*)this_0 + 16), (Vector3*)((byte*)Unnamed0 + 16));
-        *(float*)((byte*)this_0 + 28) = *(float*)((byte*)Unnamed0 + 28);
-        *(float*)((byte*)this_0 + 32) = *(float*)((byte*)Unnamed0 + 32);
-        return this_0;
+        CopyCollisionObject((Intersection.CollisionObject*)s, (Intersection.CollisionObject*)aSphere);
+        CopyVector3((Vector3*)((byte*)s + 4), (Vector3*)((byte*)aSphere + 4));
+        CopyVector3((Vector3*)((byte*)s + 16), (Vector3*)((byte*)aSphere + 16));
+        *(float*)((byte*)s + 28) = *(float*)((byte*)aSphere + 28);
+        *(float*)((byte*)s + 32) = *(float*)((byte*)aSphere + 32);
+        return s;
     }
 
-    internal static void* DestroyFvNodeStorage(std.FvList._Node* this_0, uint __flags)
+    internal static void* DestroyFvNodeStorage(std.FvList._Node* s, uint __flags)
     {
-        ReleaseFvNodeValue(this_0);
+        ReleaseFvNodeValue(s);
         // The value is destroyed first, and the node memory is freed only when flag bit 1 is set.
         // The callers above pass 0, so they never free here.
         if ((__flags & 1) != 0)
         {
-            delete((void*)this_0);
+            delete((void*)s);
         }
 
-        return this_0;
+        return s;
     }
 
-    internal static void* DestroyExNodeStorage(std.ExList._Node* this_0, uint __flags)
+    internal static void* DestroyExNodeStorage(std.ExList._Node* s, uint __flags)
     {
-        ReleaseExNodeValue(this_0);
+        ReleaseExNodeValue(s);
         if ((__flags & 1) != 0)
         {
-            delete((void*)this_0);
+            delete((void*)s);
         }
 
-        return this_0;
+        return s;
     }
 
     internal static void* DestroyEyNodeStorage(std.EyList._Node* _Ptr, uint __flags)
@@ -991,37 +991,37 @@ internal unsafe partial class Module1
         return _Ptr;
     }
 
-    internal static Intersection.CollisionObject* CopyCollisionObject(Intersection.CollisionObject* this_0, Intersection.CollisionObject* Unnamed0)
+    internal static Intersection.CollisionObject* CopyCollisionObject(Intersection.CollisionObject* s, Intersection.CollisionObject* anObject)
     {
-        return this_0;
+        return s;
     }
 
-    internal static void ReleaseFvNodeValue(std.FvList._Node* this_0)
+    internal static void ReleaseFvNodeValue(std.FvList._Node* s)
     {
         // The node value starts 12 bytes into the node.
-        DestroyFvValue((std.FvValue*)((byte*)this_0 + 12));
+        DestroyFvValue((std.FvValue*)((byte*)s + 12));
     }
 
-    internal static void ReleaseExNodeValue(std.ExList._Node* this_0)
+    internal static void ReleaseExNodeValue(std.ExList._Node* s)
     {
-        DestroyExValue((std.ExValue*)((byte*)this_0 + 12));
+        DestroyExValue((std.ExValue*)((byte*)s + 12));
     }
 
-    internal static void ReleaseEyNodeValue(std.EyList._Node* this_0)
+    internal static void ReleaseEyNodeValue(std.EyList._Node* s)
     {
-        DestroyEyValue((std.EyValue*)((byte*)this_0 + 12));
+        DestroyEyValue((std.EyValue*)((byte*)s + 12));
     }
 
     // The node values hold nothing to release, as ReleaseVector3.
-    internal static void DestroyFvValue(std.FvValue* this_0)
+    internal static void DestroyFvValue(std.FvValue* s)
     {
     }
 
-    internal static void DestroyExValue(std.ExValue* this_0)
+    internal static void DestroyExValue(std.ExValue* s)
     {
     }
 
-    internal static void DestroyEyValue(std.EyValue* this_0)
+    internal static void DestroyEyValue(std.EyValue* s)
     {
     }
 
