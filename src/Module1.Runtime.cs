@@ -469,7 +469,7 @@ internal partial class Module1
     {
         *(void**)target = null;
         ReserveString(target, GetStringLength(source));
-        memcpy((void*)GetStringBuffer2(target), (void*)GetStringData(source), GetStringLength(target));
+        memcpy((void*)GetStringStart(target), (void*)GetStringData(source), GetStringLength(target));
         return target;
     }
 
@@ -502,7 +502,7 @@ internal partial class Module1
         return *(int*)text == 0 ? 0u : *(uint*)*(int*)text;
     }
 
-    internal static unsafe sbyte* GetStringBuffer2(TiXmlString* text)
+    internal static unsafe sbyte* GetStringStart(TiXmlString* text)
     {
         return (sbyte*)(*(byte**)text + 8);
     }

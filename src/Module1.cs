@@ -701,17 +701,17 @@ internal unsafe partial class Module1
             }
     }
 
-    internal static std.BoxedInserter* CopyIteratorFromFf(std.BoxedInserter* s, std.BoxedValue* __value)
+    internal static std.BoxedInserter* CopyInserterFromBoxed(std.BoxedInserter* s, std.BoxedValue* __value)
     {
         return s;
     }
 
-    internal static std.RefInserter* CopyIteratorFromFn(std.RefInserter* s, std.ValueRef* __value)
+    internal static std.RefInserter* CopyInserterFromRef(std.RefInserter* s, std.ValueRef* __value)
     {
         return s;
     }
 
-    internal static std.SlotInserter* CopyIteratorFromFw(std.SlotInserter* s, std.ValueSlot* __value)
+    internal static std.SlotInserter* CopyInserterFromSlot(std.SlotInserter* s, std.ValueSlot* __value)
     {
         return s;
     }
@@ -720,7 +720,7 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static std.BoxedIterator* CopyIteratorHFromFf(std.BoxedIterator* s, std.BoxedValue* __value)
+    internal static std.BoxedIterator* CopyIteratorFromBoxed(std.BoxedIterator* s, std.BoxedValue* __value)
     {
         return s;
     }
@@ -743,7 +743,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static std.RefIterator* CopyIteratorKFromFn(std.RefIterator* s, std.ValueRef* __value)
+    internal static std.RefIterator* CopyIteratorFromRef(std.RefIterator* s, std.ValueRef* __value)
     {
         return s;
     }
@@ -764,7 +764,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static std.SlotIterator* CopyIteratorNFromFw(std.SlotIterator* s, std.ValueSlot* __value)
+    internal static std.SlotIterator* CopyIteratorFromSlot(std.SlotIterator* s, std.ValueSlot* __value)
     {
         return s;
     }
@@ -780,17 +780,17 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static std.Allocator* CopyIteratorVFromFf(std.Allocator* s, std.BoxedValue* __value)
+    internal static std.Allocator* CopyAllocatorFromBoxed(std.Allocator* s, std.BoxedValue* __value)
     {
         return s;
     }
 
-    internal static std.Allocator* CopyIteratorVFromFn(std.Allocator* s, std.ValueRef* __value)
+    internal static std.Allocator* CopyAllocatorFromRef(std.Allocator* s, std.ValueRef* __value)
     {
         return s;
     }
 
-    internal static std.Allocator* CopyIteratorVFromFw(std.Allocator* s, std.ValueSlot* __value)
+    internal static std.Allocator* CopyAllocatorFromSlot(std.Allocator* s, std.ValueSlot* __value)
     {
         return s;
     }
@@ -1306,10 +1306,10 @@ internal unsafe partial class Module1
 
     internal static TiXmlAttribute* GetNextAttribute(TiXmlAttribute* s)
     {
-        return GetNextAttribute2(s);
+        return GetNextAttributeConst(s);
     }
 
-    internal static TiXmlAttribute* GetNextAttribute2(TiXmlAttribute* s)
+    internal static TiXmlAttribute* GetNextAttributeConst(TiXmlAttribute* s)
     {
         TiXmlAttribute* next = (TiXmlAttribute*)*(int*)((byte*)s + 32);
 
