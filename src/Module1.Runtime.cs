@@ -209,9 +209,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Treats TextStyle as two consecutive floats and copies both.
+    /// Copies both floats of the vector.
     /// </summary>
-    internal static unsafe TextStyle* CopyVector2(TextStyle* target, TextStyle* source)
+    internal static unsafe Vector2* CopyVector2(Vector2* target, Vector2* source)
     {
         float* to = (float*)target;
         float* from = (float*)source;
@@ -220,7 +220,7 @@ internal partial class Module1
         return target;
     }
 
-    internal static unsafe TextStyle* AssignVector2(TextStyle* target, TextStyle* source)
+    internal static unsafe Vector2* AssignVector2(Vector2* target, Vector2* source)
     {
         CopyVector2(target, source);
         return target;
@@ -302,7 +302,7 @@ internal partial class Module1
         return target;
     }
 
-    internal static unsafe TextStyle* ReturnVector2(TextStyle* vector)
+    internal static unsafe Vector2* ReturnVector2(Vector2* vector)
     {
         return vector;
     }
@@ -430,11 +430,11 @@ internal partial class Module1
         return (N3.ModelFactory*)((byte*)engine + 264);
     }
 
-    internal static unsafe void ReleaseVector2(TextStyle* vector)
+    internal static unsafe void ReleaseVector2(Vector2* vector)
     {
     }
 
-    internal static unsafe TextStyle* SetVector2(TextStyle* vector, float x, float y)
+    internal static unsafe Vector2* SetVector2(Vector2* vector, float x, float y)
     {
         float* v = (float*)vector;
         v[0] = x;

@@ -897,7 +897,7 @@ internal unsafe partial class Module1
     internal static N3.SpotLightData* CopySpotLight(N3.SpotLightData* s, N3.SpotLightData* aLight)
     {
         *(float*)s = *(float*)aLight;
-        CopyVector2((TextStyle*)((byte*)s + 4), (TextStyle*)((byte*)aLight + 4));
+        CopyVector2((Vector2*)((byte*)s + 4), (Vector2*)((byte*)aLight + 4));
         CopyVector4((Float4*)((byte*)s + 12), (Float4*)((byte*)aLight + 12));
         // The Matrix starts at 28, which brings the element to 92 bytes, the stride used by the
         // spot light list.
@@ -1069,7 +1069,7 @@ internal unsafe partial class Module1
         return s;
     }
 
-    internal static void InitRoomList(RenderState* s,
+    internal static void InitRoomList(RoomList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
       [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)

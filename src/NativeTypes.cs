@@ -68,11 +68,8 @@ namespace Intersection
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct Float4 { }
 
-/// <summary>
-/// Two floats; Module1 uses it as a two-component vector.
-/// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 8)]
-internal struct TextStyle { }
+internal struct Vector2 { }
 
 [StructLayout(LayoutKind.Sequential, Size = 64)]
 internal struct Matrix { }
@@ -112,7 +109,7 @@ internal struct DecalList { }
 internal struct SphereList { }
 
 [StructLayout(LayoutKind.Sequential, Size = 12)]
-internal struct RenderState { }
+internal struct RoomList { }
 
 internal struct TiXmlString { }
 internal struct TiXmlNode { }

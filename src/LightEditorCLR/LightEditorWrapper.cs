@@ -49,7 +49,7 @@ namespace LightEditorCLR
         private ObjectList* myLightGizmos;
         private PointLightList* myEnvironmentPointLights;
         private SpotLightList* myEnvironmentSpotLights;
-        private RenderState* myRooms;
+        private RoomList* myRooms;
         private NodeList* myNodes;
         private EdgeList* myEdges;
         private std.EntityStatesArray* myEntityBank;
@@ -212,7 +212,7 @@ namespace LightEditorCLR
             N3.SpotLightData light = default;
             byte* data = (byte*)&light;
             *(float*)data = aLight.falloff;
-            Module1.SetVector2((TextStyle*)(data + 4), aLight.angles[0], aLight.angles[1]);
+            Module1.SetVector2((Vector2*)(data + 4), aLight.angles[0], aLight.angles[1]);
             Module1.SetFloat4((Float4*)(data + 12), aLight.col[0], aLight.col[1], aLight.col[2], aLight.col[3]);
             Module1.SetFloat4((Float4*)(data + 28), 1, 0, 0, 0);
             Module1.SetFloat4((Float4*)(data + 44), 0, 1, 0, 0);
