@@ -42,7 +42,7 @@ internal partial class Module1
     internal static extern unsafe void RenderFrame(N3.Renderer* renderer, float elapsedSeconds, PointLightList* pointLights, SpotLightList* spotLights, DecalList* decals, NodeList* nodes, EdgeList* edges, [MarshalAs(UnmanagedType.U1)] bool renderRooms);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
-    internal static extern unsafe void SetRenderGamma(N3.Renderer* renderer, float gamma);
+    internal static extern unsafe void SetRendererElapsedTime(N3.Renderer* renderer, float elapsedTime);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
     internal static extern unsafe void SetRendererCamera(N3.Renderer* renderer, N3.CameraInstance* camera);
@@ -57,25 +57,25 @@ internal partial class Module1
     internal static extern unsafe int GetFrameCount(N3.Renderer* renderer);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
-    internal static extern unsafe void SetCameraFov(N3.CameraInstance* camera, float fov);
+    internal static extern unsafe void SetCameraPitch(N3.CameraInstance* camera, float pitch);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
-    internal static extern unsafe void SetCameraAspect(N3.CameraInstance* camera, float aspect);
+    internal static extern unsafe void SetCameraYaw(N3.CameraInstance* camera, float yaw);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
-    internal static extern unsafe void SetCameraFar(N3.CameraInstance* camera, float far);
+    internal static extern unsafe void SetCameraZoom(N3.CameraInstance* camera, float zoom);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
-    internal static extern unsafe void SetCameraNear(N3.CameraInstance* camera, float near);
+    internal static extern unsafe void SetCameraStrafe(N3.CameraInstance* camera, float strafe);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
     internal static extern unsafe void EnableLightMesh(N3.LightMeshRenderTargetHelper* helper, [MarshalAs(UnmanagedType.U1)] bool enable);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
-    internal static extern unsafe void SetScissorRect(N3.Renderer* renderer, float scale, float sampleRadius, float bias, float intensity);
+    internal static extern unsafe void SetSSAO(N3.Renderer* renderer, float scale, float sampleRadius, float bias, float intensity);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
-    internal static extern unsafe void SetViewport(N3.Renderer* renderer, float autoExposure, float lumMin, float lumMax, float bloomThreshold, float bloomFactor, float emissiveMultiplier);
+    internal static extern unsafe void SetHDRandBloom(N3.Renderer* renderer, float autoExposure, float lumMin, float lumMax, float bloomThreshold, float bloomFactor, float emissiveMultiplier);
 
     [DllImport("NativeRuntime.dll", CallingConvention = CallingConvention.Cdecl)]
     internal static extern unsafe void ResetNodeLinks(AI.NGNode* node);

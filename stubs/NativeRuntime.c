@@ -74,11 +74,11 @@ void delete(void *p)
 
 /* ---- engine ---- */
 
-typedef struct Camera { float fov, aspect, near, far; } Camera;
+typedef struct Camera { float pitch, yaw, zoom, strafe; } Camera;
 typedef struct RenderTargets { Camera *collectorCamera; } RenderTargets;
 typedef struct Renderer {
     int frames;
-    float gamma;
+    float elapsedTime;
     Camera *camera;
     RenderTargets targets;
     float ssao[4];
@@ -99,26 +99,26 @@ void *CreateEngine(void)
 
 void *CreateCameraInstance(void) { return AllocateHeapBlock(sizeof(Camera)); }
 
-void SetRenderGamma(Renderer *r, float gamma) { r->gamma = gamma; }
+void SetRendererElapsedTime(Renderer *r, float ms) { r->elapsedTime = ms; }
 void SetRendererCamera(Renderer *r, Camera *camera) { r->camera = camera; }
 RenderTargets *GetRenderTargets(Renderer *r) { return &r->targets; }
 void SetCollectorCamera(RenderTargets *t, Camera *camera) { t->collectorCamera = camera; }
 int GetFrameCount(Renderer *r) { return r->frames; }
 
-void SetCameraFov(Camera *c, float v) { c->fov = v; }
-void SetCameraAspect(Camera *c, float v) { c->aspect = v; }
-void SetCameraFar(Camera *c, float v) { c->far = v; }
-void SetCameraNear(Camera *c, float v) { c->near = v; }
+void SetCameraPitch(Camera *c, float v) { c->pitch = v; }
+void SetCameraYaw(Camera *c, float v) { c->yaw = v; }
+void SetCameraZoom(Camera *c, float v) { c->zoom = v; }
+void SetCameraStrafe(Camera *c, float v) { c->strafe = v; }
 
 void EnableLightMesh(unsigned char *flag, unsigned char on) { *flag = on; }
 
-void SetScissorRect(Renderer *r, float scale, float radius, float bias, float intensity)
+void SetSSAO(Renderer *r, float scale, float radius, float bias, float intensity)
 {
     r->ssao[0] = scale; r->ssao[1] = radius; r->ssao[2] = bias; r->ssao[3] = intensity;
 }
 
-void SetViewport(Renderer *r, float exposure, float lumMin, float lumMax, float threshold,
-                 float factor, float emissive)
+void SetHDRandBloom(Renderer *r, float exposure, float lumMin, float lumMax, float threshold,
+                    float factor, float emissive)
 {
     float *h = r->hdr;
     h[0] = exposure; h[1] = lumMin; h[2] = lumMax; h[3] = threshold; h[4] = factor; h[5] = emissive;
@@ -159,12 +159,12 @@ void RenderFrame(Renderer *r, float seconds, void *points, void *spots, void *de
         const char *id = (const char *)(intptr_t)*(int *)(Item(decals, i, 88) + 52);
         printf("%s%s", i ? ", " : "", id ? id : "");
     }
-    printf("], %d nodes, %d edges, rooms %s, light meshes %s, gamma %.2f, ", Count(nodes),
+    printf("], %d nodes, %d edges, rooms %s, light meshes %s, elapsed %.2f ms, ", Count(nodes),
            Count(edges), rooms ? "on" : "off", ((unsigned char *)r)[LIGHT_MESH_AT] ? "on" : "off",
-           r->gamma);
+           r->elapsedTime);
     if (r->camera)
-        printf("camera fov %.2f aspect %.2f near %.2f far %.2f, ", r->camera->fov,
-               r->camera->aspect, r->camera->near, r->camera->far);
+        printf("camera pitch %.2f yaw %.2f zoom %.2f strafe %.2f, ", r->camera->pitch,
+               r->camera->yaw, r->camera->zoom, r->camera->strafe);
     else
         printf("no camera, ");
     printf("ssao %.2f %.2f %.2f %.2f, hdr %.2f %.2f %.2f %.2f %.2f %.2f\n", r->ssao[0], r->ssao[1],

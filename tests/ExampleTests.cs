@@ -34,7 +34,7 @@ namespace LightEditorCLR.Tests
         public void EachUpdateRendersAFrameAndBakeProgressCountsThem()
         {
             Assert.StartsWith("frame 1 (0.016 s): ", Frames[0]);
-            Assert.Contains("gamma 16.00", Frames[1]);
+            Assert.Contains("elapsed 16.00 ms", Frames[1]);
             Assert.Contains($"bake progress: {Frames.Length}", ourOutput.Value);
         }
 
@@ -42,7 +42,7 @@ namespace LightEditorCLR.Tests
         public void CameraCallsReachTheRenderersCamera()
         {
             Assert.Contains("no camera", Frames[0]);
-            Assert.Contains("camera fov 1.20 aspect 1.78 near 0.10 far 500.00", Frames[1]);
+            Assert.Contains("camera pitch 1.20 yaw 1.78 zoom 500.00 strafe 0.10", Frames[1]);
         }
 
         [Fact]

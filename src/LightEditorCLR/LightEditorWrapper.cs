@@ -105,7 +105,7 @@ namespace LightEditorCLR
                     UpdateScene(someElapsedTime);
 
                     // The engine and renderer are fetched again for each call rather than cached.
-                    Module1.SetRenderGamma(Module1.GetRenderer(Module1.GetEngine()), someElapsedTime);
+                    Module1.SetRendererElapsedTime(Module1.GetRenderer(Module1.GetEngine()), someElapsedTime);
                     Module1.SetRendererCamera(Module1.GetRenderer(Module1.GetEngine()), myCameraInstance);
 
                     Module1.SetCollectorCamera(Module1.GetRenderTargets(Module1.GetRenderer(Module1.GetEngine())), myCameraInstance);
@@ -124,7 +124,7 @@ namespace LightEditorCLR
         }
 
         /// <summary>
-        /// Waits for the busy flag, then passes aPitch to the camera FOV setter.
+        /// Waits for the busy flag, then passes aPitch to the camera.
         /// </summary>
         public void PitchCamera(float aPitch)
         {
@@ -133,12 +133,12 @@ namespace LightEditorCLR
                 Module1.Sleep(1);
             }
 
-            Module1.SetCameraFov(myCameraInstance, aPitch);
+            Module1.SetCameraPitch(myCameraInstance, aPitch);
             myPausedFlag = false;
         }
 
         /// <summary>
-        /// Passes aYaw to the camera aspect setter.
+        /// Passes aYaw to the camera.
         /// </summary>
         public void YawCamera(float aYaw)
         {
@@ -147,12 +147,12 @@ namespace LightEditorCLR
                 Module1.Sleep(1);
             }
 
-            Module1.SetCameraAspect(myCameraInstance, aYaw);
+            Module1.SetCameraYaw(myCameraInstance, aYaw);
             myPausedFlag = false;
         }
 
         /// <summary>
-        /// Passes aZoom to the camera far setter.
+        /// Passes aZoom to the camera.
         /// </summary>
         public void Zoom(float aZoom)
         {
@@ -161,12 +161,12 @@ namespace LightEditorCLR
                 Module1.Sleep(1);
             }
 
-            Module1.SetCameraFar(myCameraInstance, aZoom);
+            Module1.SetCameraZoom(myCameraInstance, aZoom);
             myPausedFlag = false;
         }
 
         /// <summary>
-        /// Passes aStrafe to the camera near setter.
+        /// Passes aStrafe to the camera.
         /// </summary>
         public void Strafe(float aStrafe)
         {
@@ -175,7 +175,7 @@ namespace LightEditorCLR
                 Module1.Sleep(1);
             }
 
-            Module1.SetCameraNear(myCameraInstance, aStrafe);
+            Module1.SetCameraStrafe(myCameraInstance, aStrafe);
             myPausedFlag = false;
         }
 
@@ -443,7 +443,7 @@ namespace LightEditorCLR
 
         /// <summary>
         /// Waits for render completion and then for the scene update to finish, then takes the busy
-        /// flag like the other edits. The four values are passed through SetScissorRect.
+        /// flag like the other edits. The four values are passed through SetSSAO.
         /// </summary>
         public void UpdateSSAO(float aScale, float aSampleRadius, float aBias, float anIntensity)
         {
@@ -463,12 +463,12 @@ namespace LightEditorCLR
                 Module1.Sleep(1);
             }
 
-            Module1.SetScissorRect(Module1.GetRenderer(Module1.GetEngine()), aScale, aSampleRadius, aBias, anIntensity);
+            Module1.SetSSAO(Module1.GetRenderer(Module1.GetEngine()), aScale, aSampleRadius, aBias, anIntensity);
             myPausedFlag = false;
         }
 
         /// <summary>
-        /// Same waiting order as UpdateSSAO. The six values go through SetViewport.
+        /// Same waiting order as UpdateSSAO. The six values go through SetHDRandBloom.
         /// </summary>
         public void UpdateHDRandBloom(float anAutoExposure, float aLumMin, float aLumMax, float aBloomThresh, float aBloomFactor, float anEmissiveMultiplier)
         {
@@ -488,7 +488,7 @@ namespace LightEditorCLR
                 Module1.Sleep(1);
             }
 
-            Module1.SetViewport(Module1.GetRenderer(Module1.GetEngine()), anAutoExposure, aLumMin, aLumMax, aBloomThresh, aBloomFactor, anEmissiveMultiplier);
+            Module1.SetHDRandBloom(Module1.GetRenderer(Module1.GetEngine()), anAutoExposure, aLumMin, aLumMax, aBloomThresh, aBloomFactor, anEmissiveMultiplier);
             myPausedFlag = false;
 
         }
