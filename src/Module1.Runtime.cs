@@ -193,7 +193,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void FreeContainerBuffer(std.Allocator* allocator, std._Aux_cont* pointer, uint count)
     {
-        delete((void*)pointer);
+        delete(pointer);
     }
 
     internal static unsafe void ReleaseContainerBase(std._Container_base_aux* container)
@@ -319,7 +319,7 @@ internal partial class Module1
 
     internal static float FloatSqrt(float value)
     {
-        return (float)sqrt((double)value);
+        return (float)sqrt(value);
     }
 
     internal static float Sqrt(float value)
@@ -457,7 +457,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe Matrix* CopyMatrix(Matrix* target, Matrix* source)
     {
-        memcpy((void*)target, (void*)source, 64u);
+        memcpy(target, source, 64u);
         return target;
     }
 
@@ -469,7 +469,7 @@ internal partial class Module1
     {
         *(void**)target = null;
         ReserveString(target, GetStringLength(source));
-        memcpy((void*)GetStringStart(target), (void*)GetStringData(source), GetStringLength(target));
+        memcpy(GetStringStart(target), GetStringData(source), GetStringLength(target));
         return target;
     }
 

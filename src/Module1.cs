@@ -736,7 +736,7 @@ internal unsafe partial class Module1
 
         // This constructs the handle in place at _Ptr; the copy is skipped if the placement
         // returns null.
-        handle = (std.ExList._Node**)AllocateAt(4u, (void*)_Ptr);
+        handle = (std.ExList._Node**)AllocateAt(4u, _Ptr);
         if (handle != null)
         {
             *(int*)handle = *(int*)_Val;
@@ -757,7 +757,7 @@ internal unsafe partial class Module1
     {
         std.EyList._Node** handle;
 
-        handle = (std.EyList._Node**)AllocateAt(4u, (void*)_Ptr);
+        handle = (std.EyList._Node**)AllocateAt(4u, _Ptr);
         if (handle != null)
         {
             *(int*)handle = *(int*)_Val;
@@ -773,7 +773,7 @@ internal unsafe partial class Module1
     {
         std.FvList._Node** handle;
 
-        handle = (std.FvList._Node**)AllocateAt(4u, (void*)_Ptr);
+        handle = (std.FvList._Node**)AllocateAt(4u, _Ptr);
         if (handle != null)
         {
             *(int*)handle = *(int*)_Val;
@@ -802,7 +802,7 @@ internal unsafe partial class Module1
         // contents are reset and the object is returned for reuse.
         if ((__flags & 1) != 0)
         {
-            delete((void*)s);
+            delete(s);
         }
 
         return s;
@@ -816,7 +816,7 @@ internal unsafe partial class Module1
     {
         if ((__flags & 1) != 0)
         {
-            delete((void*)s);
+            delete(s);
         }
 
         return s;
@@ -869,7 +869,7 @@ internal unsafe partial class Module1
         if (*(int*)source != 0)
         {
             text = (sbyte*)AllocateHeapBlock((uint)length + 1);
-            memcpy((void*)text, (void*)*(int*)source, (uint)length);
+            memcpy(text, (void*)*(int*)source, (uint)length);
         }
 
         DeallocateRaw((void*)*(int*)target);
@@ -963,7 +963,7 @@ internal unsafe partial class Module1
         // The callers above pass 0, so they never free here.
         if ((__flags & 1) != 0)
         {
-            delete((void*)s);
+            delete(s);
         }
 
         return s;
@@ -974,7 +974,7 @@ internal unsafe partial class Module1
         ReleaseExNodeValue(s);
         if ((__flags & 1) != 0)
         {
-            delete((void*)s);
+            delete(s);
         }
 
         return s;
@@ -985,7 +985,7 @@ internal unsafe partial class Module1
         ReleaseEyNodeValue(_Ptr);
         if ((__flags & 1) != 0)
         {
-            delete((void*)_Ptr);
+            delete(_Ptr);
         }
 
         return _Ptr;
@@ -1259,7 +1259,7 @@ internal unsafe partial class Module1
         uint length = (uint)MemoryMarshal.CreateReadOnlySpanFromNullTerminated((byte*)_value).Length;
 
         ReserveString((TiXmlString*)(node + 32), length);
-        memcpy((void*)GetStringBuffer((TiXmlString*)(node + 32)), (void*)_value, length);
+        memcpy(GetStringBuffer((TiXmlString*)(node + 32)), _value, length);
         *(int*)(node + 16) = (int)s;
         *(int*)(node + 20) = 4;
         *(int*)(node + 36) = *(int*)((byte*)s + 28);
@@ -1344,7 +1344,7 @@ internal unsafe partial class Module1
     {
         // The attribute list is circular with the set itself as sentinel. When the first link
         // points back to the set, there are no attributes and null is returned.
-        TiXmlAttribute* first = (TiXmlAttribute*)(uint)*(int*)((byte*)s + 32);
+        TiXmlAttribute* first = (TiXmlAttribute*)*(int*)((byte*)s + 32);
 
         if (first == (TiXmlAttribute*)s)
         {

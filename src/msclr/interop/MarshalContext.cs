@@ -82,7 +82,7 @@ namespace msclr.interop
         {
             if (_ptr != null)
             {
-                Module1.DeallocateRaw((void*)_ptr);
+                Module1.DeallocateRaw(_ptr);
                 _ptr = null;
             }
         }
