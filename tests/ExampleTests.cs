@@ -7,7 +7,7 @@ using Xunit;
 namespace LightEditorCLR.Tests
 {
     /// <summary>
-    /// Each job as the editor makes it: the example runs once as a process, and its frame lines
+    /// Each call as the editor makes it: the example runs once as a process, and its frame lines
     /// are what the user sees.
     /// </summary>
     public class ExampleTests
