@@ -117,16 +117,12 @@ internal unsafe partial class Module1
 
     internal static void ReleasePointLightList(PointLightList* s)
     {
+        N3.PointLightData* value = (N3.PointLightData*)*(int*)s;
+        if (value != null)
         {
-          N3.PointLightData* value;
-
-          value = (N3.PointLightData*)*(int*)s;
-          if (value != null)
-          {
-              // The array is freed only when the element pointer is set, and the header is always
-              // zeroed afterwards.
-              DeletePointLightArray(value, 3u);
-          }
+            // The array is freed only when the element pointer is set, and the header is always
+            // zeroed afterwards.
+            DeletePointLightArray(value, 3u);
         }
         *(int*)s = 0;
         *(short*)((byte*)s + 4) = 0;
@@ -201,14 +197,10 @@ internal unsafe partial class Module1
 
     internal static void ReleaseSpotLightList(SpotLightList* s)
     {
+        N3.SpotLightData* value = (N3.SpotLightData*)*(int*)s;
+        if (value != null)
         {
-          N3.SpotLightData* value;
-
-          value = (N3.SpotLightData*)*(int*)s;
-          if (value != null)
-          {
-              DeleteSpotLightArray(value, 3u);
-          }
+            DeleteSpotLightArray(value, 3u);
         }
         *(int*)s = 0;
         *(short*)((byte*)s + 4) = 0;
@@ -276,14 +268,10 @@ internal unsafe partial class Module1
 
     internal static void ReleaseEdgeList(EdgeList* s)
     {
+        AI.NGEdge* value = (AI.NGEdge*)*(int*)s;
+        if (value != null)
         {
-          AI.NGEdge* value;
-
-          value = (AI.NGEdge*)*(int*)s;
-          if (value != null)
-          {
-              DeleteEdgeArray(value, 3u);
-          }
+            DeleteEdgeArray(value, 3u);
         }
         *(int*)s = 0;
         *(short*)((byte*)s + 4) = 0;
@@ -297,14 +285,10 @@ internal unsafe partial class Module1
       int anItemIncreaseSize,
       [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
     {
+        AI.NGEdge* value = (AI.NGEdge*)*(int*)s;
+        if (value != null)
         {
-          AI.NGEdge* value;
-
-          value = (AI.NGEdge*)*(int*)s;
-          if (value != null)
-          {
-              DeleteEdgeArray(value, 3u);
-          }
+            DeleteEdgeArray(value, 3u);
         }
         *(int*)s = 0;
         // The old storage is freed and the pointer cleared before new storage is set up, so the
@@ -372,14 +356,10 @@ internal unsafe partial class Module1
 
     internal static void ReleaseNodeList(NodeList* s)
     {
+        AI.NGNode* value = (AI.NGNode*)*(int*)s;
+        if (value != null)
         {
-          AI.NGNode* value;
-
-          value = (AI.NGNode*)*(int*)s;
-          if (value != null)
-          {
-              DeleteNodeArray(value, 3u);
-          }
+            DeleteNodeArray(value, 3u);
         }
         *(int*)s = 0;
         *(short*)((byte*)s + 4) = 0;
@@ -393,14 +373,10 @@ internal unsafe partial class Module1
       int anItemIncreaseSize,
       [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
     {
+        AI.NGNode* value = (AI.NGNode*)*(int*)s;
+        if (value != null)
         {
-          AI.NGNode* value;
-
-          value = (AI.NGNode*)*(int*)s;
-          if (value != null)
-          {
-              DeleteNodeArray(value, 3u);
-          }
+            DeleteNodeArray(value, 3u);
         }
         *(int*)s = 0;
         InitNodeListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
@@ -466,14 +442,10 @@ internal unsafe partial class Module1
 
     internal static void ReleaseDecalList(DecalList* s)
     {
+        N3.DecalData* value = (N3.DecalData*)*(int*)s;
+        if (value != null)
         {
-          N3.DecalData* value;
-
-          value = (N3.DecalData*)*(int*)s;
-          if (value != null)
-          {
-              DeleteDecalArray(value, 3u);
-          }
+            DeleteDecalArray(value, 3u);
         }
         *(int*)s = 0;
         *(short*)((byte*)s + 4) = 0;
@@ -692,13 +664,11 @@ internal unsafe partial class Module1
     {
         // The check skips the swap when both pointers are the same byte.
         if (_Left != _Right)
-            {
-                sbyte _Tmp;
-
-                _Tmp = *_Left;
-                *_Left = *_Right;
-                *_Right = _Tmp;
-            }
+        {
+            sbyte _Tmp = *_Left;
+            *_Left = *_Right;
+            *_Right = _Tmp;
+        }
     }
 
     internal static std.BoxedInserter* CopyInserterFromBoxed(std.BoxedInserter* s, std.BoxedValue* __value)
@@ -732,11 +702,9 @@ internal unsafe partial class Module1
 
     internal static void AllocateExNodeHandle(std.ExList._Node** _Ptr, std.ExList._Node** _Val)
     {
-        std.ExList._Node** handle;
-
         // This constructs the handle in place at _Ptr; the copy is skipped if the placement
         // returns null.
-        handle = (std.ExList._Node**)AllocateAt(4u, _Ptr);
+        std.ExList._Node** handle = (std.ExList._Node**)AllocateAt(4u, _Ptr);
         if (handle != null)
         {
             *(int*)handle = *(int*)_Val;
@@ -755,9 +723,7 @@ internal unsafe partial class Module1
 
     internal static void AllocateEyNodeHandle(std.EyList._Node** _Ptr, std.EyList._Node** _Val)
     {
-        std.EyList._Node** handle;
-
-        handle = (std.EyList._Node**)AllocateAt(4u, _Ptr);
+        std.EyList._Node** handle = (std.EyList._Node**)AllocateAt(4u, _Ptr);
         if (handle != null)
         {
             *(int*)handle = *(int*)_Val;
@@ -771,9 +737,7 @@ internal unsafe partial class Module1
 
     internal static void AllocateFvNodeHandle(std.FvList._Node** _Ptr, std.FvList._Node** _Val)
     {
-        std.FvList._Node** handle;
-
-        handle = (std.FvList._Node**)AllocateAt(4u, _Ptr);
+        std.FvList._Node** handle = (std.FvList._Node**)AllocateAt(4u, _Ptr);
         if (handle != null)
         {
             *(int*)handle = *(int*)_Val;
