@@ -620,7 +620,7 @@ internal partial class Module1
         *(void**)target = *(void**)source;
     }
 
-    internal static unsafe void AssignWideString(std.HandleBase* target, std.HandleBase* source)
+    internal static unsafe void AssignHandleValue(std.HandleBase* target, std.HandleBase* source)
     {
         *(void**)target = *(void**)source;
     }

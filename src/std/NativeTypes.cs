@@ -59,7 +59,7 @@ namespace std
     {
         public static unsafe void AssignHandleBase(HandleBase* target, HandleBase* source)
         {
-            Module1.AssignWideString(target, source);
+            Module1.AssignHandleValue(target, source);
         }
     }
 
