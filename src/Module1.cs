@@ -69,7 +69,7 @@ internal unsafe partial class Module1
       ObjectList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         *(int*)s = 0;
         InitObjectListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
@@ -108,7 +108,7 @@ internal unsafe partial class Module1
       PointLightList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         *(int*)s = 0;
         InitPointLightListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
@@ -188,7 +188,7 @@ internal unsafe partial class Module1
       SpotLightList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         *(int*)s = 0;
         InitSpotLightListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
@@ -259,7 +259,7 @@ internal unsafe partial class Module1
       EdgeList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         *(int*)s = 0;
         InitEdgeListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
@@ -283,7 +283,7 @@ internal unsafe partial class Module1
     internal static void ResetEdgeList(EdgeList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         AI.NGEdge* value = (AI.NGEdge*)*(int*)s;
         if (value != null)
@@ -347,7 +347,7 @@ internal unsafe partial class Module1
       NodeList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         *(int*)s = 0;
         InitNodeListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
@@ -371,7 +371,7 @@ internal unsafe partial class Module1
     internal static void ResetNodeList(NodeList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         AI.NGNode* value = (AI.NGNode*)*(int*)s;
         if (value != null)
@@ -433,7 +433,7 @@ internal unsafe partial class Module1
       DecalList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         *(int*)s = 0;
         InitDecalListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
@@ -504,7 +504,7 @@ internal unsafe partial class Module1
       SphereList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         *(int*)s = 0;
         InitSphereListStorage(s, aNrOfRecommendedItems, anItemIncreaseSize, aUseSafeModeFlag);
@@ -551,7 +551,6 @@ internal unsafe partial class Module1
     {
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     internal static Boolean RayIntersectsBox(
           Intersection.Ray* aRay,
           Intersection.BoundingBox* anAABB)
@@ -1036,7 +1035,7 @@ internal unsafe partial class Module1
     internal static void InitRoomList(RoomList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         *(short*)((byte*)s + 4) = (short)aNrOfRecommendedItems;
         *(short*)((byte*)s + 8) = (short)anItemIncreaseSize;
@@ -1052,7 +1051,7 @@ internal unsafe partial class Module1
     internal static void InitObjectListStorage(ObjectList* s,
       int aNrOfRecommendedItems,
       int anItemIncreaseSize,
-      [MarshalAs(UnmanagedType.U1)] Boolean aUseSafeModeFlag)
+      Boolean aUseSafeModeFlag)
     {
         *(short*)((byte*)s + 4) = (short)aNrOfRecommendedItems;
         *(short*)((byte*)s + 8) = (short)anItemIncreaseSize;
